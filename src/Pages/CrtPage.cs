@@ -1,0 +1,86 @@
+using solver.mandi.shared.Models;
+using System.Collections.ObjectModel;
+
+namespace solver.mandi.app.ui.Pages;
+
+public partial class CrtPage : ContentPage
+{
+    private List<SelectedcrateReceiptModel> _allReceipts = new();
+    public ObservableCollection<SelectedcrateReceiptModel> InventoryItems { get; set; } = new();
+
+    public CrtPage()
+    {
+        InitializeComponent();
+        BindingContext = this;
+        LoadReceipts();
+
+        fromDatePicker.DateSelected += OnFilterChanged;
+        toDatePicker.DateSelected += OnFilterChanged;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
+        LoadReceipts();
+    }
+
+    private async void LoadReceipts()
+    {
+        var all = await App.Database.GetAllAsync<CrateReceiptModel>();
+
+        _allReceipts = all
+            .OrderByDescending(r => r.EntryDate)
+            .Select(receipt => new SelectedcrateReceiptModel
+            {
+                CrateReceipt = receipt
+            })
+            .ToList();
+
+        ApplyFilters();
+    }
+
+    private void ApplyFilters()
+    {
+        var from = fromDatePicker.Date;
+        var to = toDatePicker.Date;
+        var search = searchBar.Text?.ToLower() ?? "";
+
+        var filtered = _allReceipts.Where(x =>
+            x.CrateReceipt.EntryDate.HasValue &&
+            x.CrateReceipt.EntryDate.Value.Date >= from &&
+            x.CrateReceipt.EntryDate.Value.Date <= to &&
+            (
+                (x.CrateReceipt.AccountName?.ToLower().Contains(search) ?? false) ||
+                (x.CrateReceipt.CrateRemarks?.ToLower().Contains(search) ?? false)) &&
+                (x.CrateReceipt.Entry?.ToLower().Contains("rec") ?? false)
+        ).ToList();
+
+        InventoryItems.Clear();
+        foreach (var item in filtered)
+            InventoryItems.Add(item);
+    }
+
+    private void OnSearchChanged(object sender, TextChangedEventArgs e) => ApplyFilters();
+    private void OnFilterChanged(object sender, DateChangedEventArgs e) => ApplyFilters();
+
+    private async void OnEditClicked(object sender, EventArgs e)
+    {
+        if (sender is Button btn && btn.CommandParameter is CrateReceiptModel receipt)
+            await Navigation.PushAsync(new CrateReceiptPage(receipt));
+    }
+
+    private async void OnDeleteClicked(object sender, EventArgs e)
+    {
+        if (sender is Button btn && btn.CommandParameter is SelectedcrateReceiptModel sel)
+        {
+            var confirm = await DisplayAlert("Delete",
+                $"Delete crate receipt for {sel.CrateReceipt.AccountName}?",
+                "Delete", "Cancel");
+            if (!confirm) return;
+
+            await App.Database.DeleteAsync(sel.CrateReceipt);
+            InventoryItems.Remove(sel);
+            _allReceipts.Remove(sel);
+        }
+    }
+}
