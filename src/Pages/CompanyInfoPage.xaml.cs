@@ -1,4 +1,3 @@
-using solver.mandi.app.ui.Classes;
 using solver.mandi.shared.Models;
 using Application = Microsoft.Maui.Controls.Application;
 using Debug = System.Diagnostics.Debug;

@@ -7,6 +7,17 @@ namespace solver.mandi.app.ui.Pages;
 
     public partial class CustomerLedger : ContentPage
     {
+        private Entry accountEntry;
+        private Frame accountDropdown;
+        private CollectionView accountListView;
+        private DatePicker fromDatePicker;
+        private DatePicker toDatePicker;
+        private Label openingBalanceLabel;
+        private CollectionView ledgerList;
+        private Label drTotalLabel;
+        private Label crTotalLabel;
+        private Label closingBalanceLabel;
+
         [MemberNotNull("accountEntry")]
         [MemberNotNull("accountDropdown")]
         [MemberNotNull("accountListView")]
@@ -62,7 +73,7 @@ namespace solver.mandi.app.ui.Pages;
                 HasShadow = false,
                 Margin = new Thickness(0, -2, 0, 0)
             };
-            accountDropdown.SetDynamicResource(Frame.BorderColorProperty, "Gray300");
+            accountDropdown.SetDynamicResource(Microsoft.Maui.Controls.Frame.BorderColorProperty, "Gray300");
 
             accountListView = new CollectionView
             {
@@ -86,7 +97,11 @@ namespace solver.mandi.app.ui.Pages;
                 descriptionLabel.SetBinding(Label.TextProperty, "Description");
                 descriptionLabel.SetDynamicResource(VisualElement.StyleProperty, "BodySmall");
                 itemGrid.Children.Add(descriptionLabel);
-                return new ContentView { Content = itemGrid };
+                var frame = new Frame { Padding = new Thickness(12, 10), HasShadow = false, Content = itemGrid };
+                var tap = new TapGestureRecognizer();
+                tap.Tapped += OnAccountSelected;
+                frame.GestureRecognizers.Add(tap);
+                return frame;
             });
             accountDropdown.Content = accountListView;
             customerStack.Children.Add(accountDropdown);
@@ -161,25 +176,7 @@ namespace solver.mandi.app.ui.Pages;
                 SelectionMode = SelectionMode.None,
                 HeightRequest = 480
             };
-            ledgerList.ItemTemplate = new DataTemplate(() =>
-            {
-                var itemGrid = new Grid
-                {
-                    RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) },
-                    ColumnDefinitions = { new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Star) }
-                };
-                var itemStack = new VerticalStackLayout();
-                var firstLabel = new Label();
-                Grid.SetRow(firstLabel, 0);
-                firstLabel.SetDynamicResource(VisualElement.StyleProperty, "BodySmall");
-                itemStack.Children.Add(firstLabel);
-                var secondLabel = new Label();
-                Grid.SetRow(secondLabel, 1);
-                secondLabel.SetDynamicResource(VisualElement.StyleProperty, "BodySmall");
-                itemStack.Children.Add(secondLabel);
-                itemGrid.Children.Add(itemStack);
-                return new ContentView { Content = itemGrid };
-            });
+            ledgerList.ItemTemplate = new DataTemplate(new gf { root = this }.LoadDataTemplate);
             transactionsStack.Children.Add(ledgerList);
 
             var separator = new BoxView

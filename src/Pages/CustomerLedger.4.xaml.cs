@@ -6,11 +6,13 @@ using Microsoft.Maui.Graphics;
 namespace solver.mandi.app.ui.Pages {
     public partial class CustomerLedger : ContentPage {
         private sealed partial class gf {
+            internal CustomerLedger root;
+
             internal object LoadDataTemplate() {
                 var rootData = new Frame();
                 rootData.Padding = new Thickness(0);
                 rootData.Margin = new Thickness(0, 4);
-                rootData.SetValue(Frame.BorderColorProperty, LookupResource("Gray100"));
+                rootData.SetValue(Microsoft.Maui.Controls.Frame.BorderColorProperty, LookupResource("Gray100"));
                 rootData.CornerRadius = 8f;
                 rootData.HasShadow = false;
                 rootData.IsClippedToBounds = true;

@@ -154,7 +154,7 @@ public partial class DashboardPage : ContentPage
                 .Sum(a => a.ledgerclosingbalance.GetValueOrDefault());
 
             // Crates out from accounts (sum of positive crate balances)
-            var cratesOut = accounts.Where(a => a.crateclosingbalance.GetValueOrDefault() > 0).Sum(a => a.crateclosingbalance.GetValueOrDefault());
+            var cratesOut = accounts.Where(a => a.cratebalance.GetValueOrDefault() > 0).Sum(a => a.cratebalance.GetValueOrDefault());
 
             // Update UI
             salesAmountLabel.Text = $"₹{todaySales:N0}";
@@ -412,11 +412,6 @@ public partial class DashboardPage : ContentPage
         await DisplayAlert("Restore", "Restore functionality coming soon!", "OK");
     }
     
-    private async void OnScanInvoiceClicked(object sender, EventArgs e)
-    {
-        await Navigation.PushAsync(new InvoiceScannerPage());
-    }
-
     private async void SendToPCClicked(object sender, EventArgs e)
     {
         var db = App.Database;

@@ -4,12 +4,6 @@ namespace solver.mandi.app.ui.Pages;
 
 public partial class InventoryPage : ContentPage
 {
-    public InventoryPage()
-    {
-        InitializeComponent();
-        BindingContext = new InventoryPageViewModel();
-    }
-
     private DataTemplate CreateAccountItemTemplate()
     {
         // The factory runs once per item, so every card gets its own recognizer and labels.

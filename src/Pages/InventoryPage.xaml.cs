@@ -1,7 +1,4 @@
-using CommunityToolkit.Maui.Alerts;
-using CommunityToolkit.Maui.Core;
 using solver.mandi.app.ui.Services;
-using solver.mandi.shared.Interfaces;
 using solver.mandi.shared.Models;
 using System.Collections.ObjectModel;
 using System.Linq;

@@ -8,6 +8,17 @@ namespace solver.mandi.app.ui.Pages;
 
 public partial class InventoryPage : global::Microsoft.Maui.Controls.ContentPage
 {
+	private Entry accountEntry;
+	private Frame accountDropdown;
+	private CollectionView accountListView;
+	private DatePicker fromDatePicker;
+	private DatePicker toDatePicker;
+	private CollectionView inventoryList;
+	private Label totalNugLabel;
+	private Label totalWeightLabel;
+	private Label totalExpLabel;
+	private Label totalNetAmtLabel;
+
 	[global::System.CodeDom.Compiler.GeneratedCode("Microsoft.Maui.Controls.SourceGen", "1.0.0.0")]
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(accountEntry))]
 	[global::System.Diagnostics.CodeAnalysis.MemberNotNull(nameof(accountDropdown))]
@@ -90,24 +101,7 @@ public partial class InventoryPage : global::Microsoft.Maui.Controls.ContentPage
 
 		accountListView.SelectionMode = SelectionMode.None;
 		accountListView.HeightRequest = 200;
-		accountListView.ItemTemplate = new DataTemplate(() =>
-		{
-			var root = new Grid
-			{
-				Padding = new Thickness(16, 12),
-				RowDefinitions = new RowDefinitionCollection(
-					new RowDefinition(GridLength.Auto),
-					new RowDefinition(GridLength.Auto)),
-			};
-			var nameLabel = new Label { Style = (Style)Resource("LabelLarge") };
-			nameLabel.SetBinding(Label.TextProperty, "Name");
-			var mobileLabel = new Label { Style = (Style)Resource("BodySmall") };
-			mobileLabel.SetBinding(Label.TextProperty, "Mobile");
-			Grid.SetRow(mobileLabel, 1);
-			root.Children.Add(nameLabel);
-			root.Children.Add(mobileLabel);
-			return root;
-		});
+		accountListView.ItemTemplate = CreateAccountItemTemplate();
 
 		accountDropdown.IsVisible = false;
 		accountDropdown.Padding = new Thickness(4);
@@ -212,7 +206,7 @@ public partial class InventoryPage : global::Microsoft.Maui.Controls.ContentPage
 				ColumnSpacing = 8,
 			};
 
-			VerticalStackLayout Column(int column, string caption, string valueStyle, string value)
+			VerticalStackLayout Column(int column, string caption, string valueStyle, string path, string format)
 			{
 				var stack = new VerticalStackLayout
 				{
@@ -221,17 +215,18 @@ public partial class InventoryPage : global::Microsoft.Maui.Controls.ContentPage
 					Children =
 					{
 						new Label { Text = caption, Style = (Style)Resource("BodySmall"), HorizontalTextAlignment = TextAlignment.Center },
-						new Label { Text = value, Style = (Style)Resource(valueStyle), HorizontalTextAlignment = TextAlignment.Center },
+						new Label { Style = (Style)Resource(valueStyle), HorizontalTextAlignment = TextAlignment.Center },
 					},
 				};
+				((Label)stack.Children[1]).SetBinding(Label.TextProperty, path, stringFormat: format);
 				Grid.SetColumn(stack, column);
 				return stack;
 			}
 
-			itemGrid.Children.Add(Column(0, "Nug", "TitleSmall", "0"));
-			itemGrid.Children.Add(Column(1, "Kg", "TitleSmall", "0.00"));
-			itemGrid.Children.Add(Column(2, "Exp", "TitleSmall", "0.00"));
-			var netColumn = Column(3, "Net Amt", "TitleMedium", "0.00");
+			itemGrid.Children.Add(Column(0, "Nug", "TitleSmall", "Nug", "{0}"));
+			itemGrid.Children.Add(Column(1, "Kg", "TitleSmall", "Kg", "{0:N2}"));
+			itemGrid.Children.Add(Column(2, "Exp", "TitleSmall", "Exp", "{0:N2}"));
+			var netColumn = Column(3, "Net Amt", "TitleMedium", "NetAmount", "{0:N2}");
 			((Label)netColumn.Children[1]).TextColor = (Color)Resource("Primary");
 			itemGrid.Children.Add(netColumn);
 

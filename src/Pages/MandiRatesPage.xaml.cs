@@ -1,3 +1,4 @@
+using solver.mandi.app.ui.Models;
 using solver.mandi.app.ui.ViewModels;
 using solver.mandi.app.ui.Services;
 using Microsoft.Extensions.DependencyInjection;
@@ -16,27 +17,13 @@ public partial class MandiRatesPage : ContentPage
         InitializeComponent();
         _vm = viewModel;
         BindingContext = _vm;
+        RatesList.ItemTemplate = CreateRateItemTemplate();
 
         // FCM se aane wali popular city ko filter se apply karo
         MessagingCenter.Subscribe<FcmService, string>(this, "ApplyCityFilter", (_, city) =>
         {
             _vm.ApplyCityFilter(city);
         });
-    }
-
-    protected override async void OnDisappearing()
-    {
-        base.OnDisappearing();
-        if (!_cleanedUp)
-        {
-            _cleanedUp = true;
-            try
-            {
-                _vm.Cleanup();
-                await solver.mandi.app.ui.Services.SensitiveKeyboardService.Unregister(this);
-            }
-            catch { }
-        }
     }
 
     private async void OnBackClicked(object? sender, EventArgs e)
@@ -103,5 +90,29 @@ public partial class MandiRatesPage : ContentPage
             _vm.IsSubscribed,
             _vm);
         await this.ShowPopupAsync(popup);
+    }
+
+    private async void OnReportTapped(object? sender, EventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is not MandiRate rate) return;
+
+        await ShowRateDetailAsync(rate.Id);
+    }
+
+    private async void OnSubscribeSwipe(object? sender, EventArgs e)
+    {
+        await Shell.Current.GoToAsync("ActivateSubscription");
+    }
+
+    private async void OnShareSwipe(object? sender, EventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is not MandiRate rate) return;
+
+        var lines = new[] { $"{rate.ItemName}: {rate.PricePerQuintalDisplay}", rate.ItemSubText, rate.LocationDisplay, rate.RecordedDateDisplay };
+        await Share.RequestAsync(new ShareTextRequest
+        {
+            Title = $"{rate.ItemName} rate",
+            Text = string.Join("\n", lines.Where(l => !string.IsNullOrWhiteSpace(l)))
+        });
     }
 }

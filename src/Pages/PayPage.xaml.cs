@@ -37,8 +37,8 @@ public partial class PayPage : ContentPage
 
     private void ApplyFilters()
     {
-        DateTime from = fromDatePicker.Date.Date;
-        DateTime to = toDatePicker.Date.Date;
+        DateTime from = fromDatePicker.Date.Value.Date;
+        DateTime to = toDatePicker.Date.Value.Date;
         string searchText = searchBar.Text?.ToLower() ?? "";
 
         var filtered = _allPayments

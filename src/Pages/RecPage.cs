@@ -34,8 +34,8 @@ namespace solver.mandi.app.ui.Pages
 
         private void ApplyFilters()
         {
-            var from = fromDatePicker.Date.Date;
-            var to = toDatePicker.Date.Date;
+            var from = fromDatePicker.Date.Value.Date;
+            var to = toDatePicker.Date.Value.Date;
             var searchText = searchBar.Text?.ToLower() ?? "";
 
             var filtered = _allReceipts

@@ -23,23 +23,18 @@ namespace solver.mandi.app.ui.Pages
         private bool _isPrintMode = false;
         private bool _isShared = false;
 
-        public SalePage() : base()
-        {
-            InitializeComponent();
-        }
-
         // ===================== LIFECYCLE =====================
         protected override bool OnBackButtonPressed()
         {
             // If menus or overlays are open → close them instead of navigating back
             if (_moreMenuVisible)
             {
-                HideMoreMenu();
+                CloseMoreMenu();
                 return true; // block default back action
             }
             if (_popupVisible)
             {
-                HideAccountPopup();
+                CloseAccountPopup();
                 return true; // block default back action
             }
 
@@ -225,7 +220,7 @@ namespace solver.mandi.app.ui.Pages
                 "OK", "Cancel"
             );
 
-            HideMoreMenu();
+            CloseMoreMenu();
         }
     }
 

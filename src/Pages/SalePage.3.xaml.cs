@@ -1,12 +1,5 @@
-using solver.mandi.app.ui.PrintConfig;
 using solver.mandi.app.ui.Services;
-using solver.mandi.app.ui.Services.BlueVision;
 using solver.mandi.app;
-using solver.mandi.app.Services;
-using solver.mandi.app.ui.Services.Mappers;
-using solver.mandi.app.ui.Services.Sales;
-using solver.mandi.app.ui.ViewModels.Sales;
-using solver.mandi.app.ui.Views;
 namespace solver.mandi.app.ui.Pages
 {
     public partial class SalePage : ContentPage

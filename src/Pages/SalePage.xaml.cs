@@ -1,12 +1,369 @@
+using solver.mandi.app.ui.Services;
 using solver.mandi.app.ui.ViewModels;
+using solver.mandi.shared.Models;
+using System.Text;
 
 namespace solver.mandi.app.ui.Pages;
 
 public partial class SalePage : ContentPage
 {
+    private List<AccountModel> _allAccounts = new();
+    private List<ItemModel> _allItems = new();
+    private AccountModel? _selectedAccount;
+    private ItemModel? _selectedItem;
+    private SaleModel? _editingSale;
+    private bool _settingAccountText;
+    private bool _settingItemText;
+    private double _amount, _commission, _marketFees, _rdf, _bardana, _laga;
+
     public SalePage()
     {
         InitializeComponent();
+        perPicker.SelectedIndex = 0;
+    }
+
+    public SalePage(SaleModel saleToEdit) : this()
+    {
+        _editingSale = saleToEdit;
+    }
+
+    public void PreSelectAccount(AccountModel account)
+    {
+        _settingAccountText = true;
+        _selectedAccount = account;
+        accountEntry.Text = account.AccountName;
+        _settingAccountText = false;
+    }
+
+    protected override async void OnAppearing()
+    {
+        base.OnAppearing();
+        _allAccounts = await App.Database.GetAllAsync<AccountModel>();
+        _allItems = await App.Database.GetAllAsync<ItemModel>();
+
+        if (_editingSale != null)
+        {
+            datePicker.Date = _editingSale.EntryDate;
+            _settingAccountText = true;
+            accountEntry.Text = _editingSale.AccountName;
+            _settingAccountText = false;
+            _selectedAccount = _allAccounts.FirstOrDefault(c => c.AccountID == _editingSale.AccountID);
+            _settingItemText = true;
+            itemEntry.Text = _editingSale.ItemName;
+            _settingItemText = false;
+            _selectedItem = _allItems.FirstOrDefault(i => i.ItemName == _editingSale.ItemName);
+            perPicker.SelectedItem = _editingSale.Per;
+            nugEntry.Text = _editingSale.Nug.ToString();
+            kgEntry.Text = _editingSale.Kg.ToString();
+            rateEntry.Text = _editingSale.Price.ToString();
+            accountDropdown.IsVisible = false;
+            itemDropdown.IsVisible = false;
+            modifyActionsRow.IsVisible = true;
+        }
+    }
+
+    private void OnAccountFocused(object sender, FocusEventArgs e)
+    {
+        accountListView.ItemsSource = _allAccounts;
+        accountDropdown.IsVisible = _allAccounts.Any();
+    }
+
+    private void OnAccountUnfocused(object sender, FocusEventArgs e)
+    {
+        _ = Task.Delay(150).ContinueWith(_ => MainThread.BeginInvokeOnMainThread(() => accountDropdown.IsVisible = false));
+    }
+
+    private void OnAccountTextChanged(object sender, TextChangedEventArgs e)
+    {
+        if (_settingAccountText) return;
+        _selectedAccount = null;
+        var filter = e.NewTextValue?.ToLower() ?? "";
+        var filtered = string.IsNullOrEmpty(filter)
+            ? _allAccounts
+            : _allAccounts.Where(a => a.AccountName?.ToLower().Contains(filter) == true).ToList();
+        accountListView.ItemsSource = filtered;
+        accountDropdown.IsVisible = filtered.Any();
+    }
+
+    private void OnAccountSelected(object sender, EventArgs e)
+    {
+        if (sender is Frame frame &&
+            frame.BindingContext is AccountModel selected)
+        {
+            _settingAccountText = true;
+            _selectedAccount = selected;
+            accountEntry.Text = selected.AccountName;
+            _settingAccountText = false;
+            accountDropdown.IsVisible = false;
+            accountEntry.Unfocus();
+        }
+    }
+
+    private void OnItemFocused(object sender, FocusEventArgs e)
+    {
+        itemListView.ItemsSource = _allItems;
+        itemDropdown.IsVisible = _allItems.Any();
+    }
+
+    private void OnItemUnfocused(object sender, FocusEventArgs e)
+    {
+        _ = Task.Delay(150).ContinueWith(_ => MainThread.BeginInvokeOnMainThread(() => itemDropdown.IsVisible = false));
+    }
+
+    private void OnItemTextChanged(object sender, TextChangedEventArgs e)
+    {
+        if (_settingItemText) return;
+        _selectedItem = null;
+        Calculate();
+        var filter = e.NewTextValue?.ToLower() ?? "";
+        var filtered = string.IsNullOrEmpty(filter)
+            ? _allItems
+            : _allItems.Where(i => i.ItemName?.ToLower().Contains(filter) == true).ToList();
+        itemListView.ItemsSource = filtered;
+        itemDropdown.IsVisible = filtered.Any();
+    }
+
+    private void OnItemSelected(object sender, EventArgs e)
+    {
+        if (sender is Frame frame &&
+            frame.BindingContext is ItemModel selected)
+        {
+            _settingItemText = true;
+            _selectedItem = selected;
+            itemEntry.Text = selected.ItemName;
+            _settingItemText = false;
+            itemDropdown.IsVisible = false;
+            itemEntry.Unfocus();
+            Calculate();
+        }
+    }
+
+    private void OnInputChanged(object sender, TextChangedEventArgs e) => Calculate();
+
+    private void OnPerChanged(object sender, EventArgs e) => Calculate();
+
+    // Basic amount by the Per unit; Commission, MarketFees and RDF are percents of it, Bardana and Laga are per nug.
+    private void Calculate()
+    {
+        double.TryParse(nugEntry.Text, out double nug);
+        double.TryParse(kgEntry.Text, out double kg);
+        double.TryParse(rateEntry.Text, out double rate);
+
+        _amount = (perPicker.SelectedItem as string) switch
+        {
+            "Kg" => kg * rate,
+            "5 Kg" => kg / 5 * rate,
+            "10 Kg" => kg / 10 * rate,
+            "20 Kg" => kg / 20 * rate,
+            "40 Kg" => kg / 40 * rate,
+            "Qntl" => kg / 100 * rate,
+            _ => nug * rate
+        };
+
+        double commission = _selectedItem?.Commission ?? 0, marketFees = _selectedItem?.MarketFees ?? 0, rdf = _selectedItem?.RDF ?? 0;
+        double bardana = _selectedItem?.Bardana ?? 0, laga = _selectedItem?.Laga ?? 0;
+        _commission = _amount * commission / 100;
+        _marketFees = _amount * marketFees / 100;
+        _rdf = _amount * rdf / 100;
+        _bardana = nug * bardana;
+        _laga = nug * laga;
+        var exp = _commission + _marketFees + _rdf + _bardana + _laga;
+
+        amountLabel.Text = $"₹{_amount:N2}";
+        expLabel.Text = $"₹{exp:N2}";
+        netLabel.Text = $"₹{_amount + exp:N2}";
+
+        commissionlabel.Text = $"Commission ({commission}%): ₹{_commission:N2}";
+        marketfeeslabel.Text = $"Market Fees ({marketFees}%): ₹{_marketFees:N2}";
+        rdflabel.Text = $"RDF ({rdf}%): ₹{_rdf:N2}";
+        bardanalabel.Text = $"Bardana (₹{bardana}/nug): ₹{_bardana:N2}";
+        lagalabel.Text = $"Laga (₹{laga}/nug): ₹{_laga:N2}";
+        detailedExpensesFrame.IsVisible = exp > 0;
+    }
+
+    private async Task<bool> SaveSaleAsync()
+    {
+        if (_selectedAccount == null || _selectedItem == null)
+        {
+            await DisplayAlert("Validation", "Please select a customer and an item.", "OK"); return false;
+        }
+        var per = perPicker.SelectedItem as string ?? "Nug";
+        double.TryParse(nugEntry.Text, out double nug);
+        double.TryParse(kgEntry.Text, out double kg);
+        double.TryParse(rateEntry.Text, out double rate);
+        if ((per == "Nug" ? nug : kg) <= 0)
+        {
+            await DisplayAlert("Validation", per == "Nug" ? "Please enter Nug." : "Please enter Kg.", "OK"); return false;
+        }
+
+        Calculate();
+        var oldAccountId = _editingSale?.AccountID;
+        var sale = _editingSale ?? new SaleModel();
+        sale.EntryDate = datePicker.Date ?? DateTime.Today;
+        sale.AccountID = _selectedAccount.AccountID;
+        sale.AccountName = _selectedAccount.AccountName;
+        sale.ItemName = _selectedItem.ItemName;
+        sale.Nug = nug;
+        sale.Kg = kg;
+        sale.Price = rate;
+        sale.Per = per;
+        sale.Commission = _commission;
+        sale.MarketFees = _marketFees;
+        sale.RDF = _rdf;
+        sale.BardanaPerNug = _bardana;
+        sale.LagaPerNug = _laga;
+        sale.Exp = _commission + _marketFees + _rdf + _bardana + _laga;
+        sale.NetAmount = _amount + sale.Exp;
+
+        await App.Database.SaveAsync(sale);
+        if (sale.Id != 0)
+        {
+            await App.Database.QueryAsync<CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars = 'Sale' AND MainID = ?", sale.Id);
+            var ledger = new CustomerLedgerModel
+            {
+                EntryDate = sale.EntryDate,
+                AccountID = sale.AccountID,
+                AccountName = sale.AccountName,
+                ShortNarration = $"{sale.ItemName} {sale.Nug} Nug {sale.Kg} Kg @ {sale.Price}/{sale.Per}",
+                particulars = "Sale",
+                dr = sale.NetAmount.ToString("0.00"),
+                cr = "0.00",
+                MainID = sale.Id
+            };
+            await App.Database.SaveAsync(ledger);
+        }
+        await App.Database.UpdateLedgerClosingBalanceAsync(sale.AccountID);
+        if (oldAccountId != null && oldAccountId != sale.AccountID)
+            await App.Database.UpdateLedgerClosingBalanceAsync(oldAccountId.Value);
+
+        _editingSale = sale;
+        return true;
+    }
+
+    private async void OnSaveClicked(object sender, EventArgs e)
+    {
+        var isNew = _editingSale == null;
+        if (!await SaveSaleAsync())
+            return;
+
+        await DisplayAlert("Success", isNew ? "Sale saved." : "Sale updated.", "OK");
+        ClearForm();
+    }
+
+    private async void OnSaveandPrintClicked(object sender, EventArgs e)
+    {
+        var selectedAccount = _selectedAccount;
+        if (!await SaveSaleAsync())
+            return;
+
+        var settings = (await App.Database.GetAllAsync<SettingsModel>())
+            .FirstOrDefault();
+        string shopName = "";
+        if (settings != null)
+        {
+            shopName = settings.CompanyName + ", " + settings.City + " \n " + settings.MobileNumber + " \n";
+        }
+
+        var printData = GetPrintData(
+            shopName,
+            selectedAccount.AccountName ?? string.Empty,
+            selectedAccount.Phone ?? string.Empty,
+            selectedAccount.City ?? string.Empty,
+            _editingSale);
+
+        await PrintReceiptAsync(printData);
+        ClearForm();
+    }
+
+    private string GetPrintData(string companyName, string customerName, string mobile, string area, SaleModel sale)
+    {
+        // ESC/POS commands
+        byte[] boldOn = new byte[] { 27, 69, 1 };
+        byte[] boldOff = new byte[] { 27, 69, 0 };
+        var sb = new StringBuilder();
+        sb.Append("--------------------------------\n");
+        sb.Append(companyName);
+        sb.Append("\n");
+        sb.Append("--------------------------------\n");
+        sb.Append("SALE SLIP\n");
+        sb.Append("--------------------------------\n");
+        sb.Append($"Date   : {sale.EntryDate:dd-MM-yyyy}\n");
+        sb.Append(Encoding.ASCII.GetString(boldOn));
+        sb.Append($"{customerName}\n");
+        sb.Append(Encoding.ASCII.GetString(boldOff));
+        sb.Append($"{area}  {mobile}\n");
+        sb.Append("--------------------------------\n");
+        sb.Append($"Item   : {sale.ItemName}\n");
+        sb.Append($"Nug    : {sale.Nug}   Kg : {sale.Kg}\n");
+        sb.Append($"Rate   : {sale.Price} / {sale.Per}\n");
+        sb.Append($"Amount : {sale.NetAmount - sale.Exp:0.00}\n");
+        sb.Append($"Exp.   : {sale.Exp:0.00}\n");
+        sb.Append("--------------------------------\n");
+        sb.Append(Encoding.ASCII.GetString(boldOn));
+        sb.Append($"Net    : {sale.NetAmount:0.00}\n");
+        sb.Append(Encoding.ASCII.GetString(boldOff));
+        sb.Append("--------------------------------\n");
+        sb.Append("\n\n");
+        return sb.ToString();
+    }
+
+    private async Task PrintReceiptAsync(string myReceiptData)
+    {
+        try
+        {
+            var printerService = new BluetoothPrinterService();
+            bool isInitialized = await printerService.InitializePrinterAsync();
+
+            if (isInitialized)
+            {
+                bool success = await printerService.PrintReceiptAsync(myReceiptData);
+
+                if (!success)
+                {
+                    await DisplayAlert("Error", "Bluetooth print failed. Please retry.", "OK");
+                }
+            }
+            else
+            {
+                await DisplayAlert("Error", "Could not connect to a suitable Bluetooth printer. Please ensure a printer is paired.", "OK");
+            }
+        }
+        catch (Exception)
+        {
+            await DisplayAlert("Error", "Printing encountered an unexpected error.", "OK");
+        }
+    }
+
+    private void ClearForm()
+    {
+        _editingSale = null;
+        modifyActionsRow.IsVisible = false;
+        datePicker.Date = DateTime.Today;
+        accountEntry.Text = "";
+        itemEntry.Text = "";
+        nugEntry.Text = "";
+        kgEntry.Text = "";
+        rateEntry.Text = "";
+        perPicker.SelectedIndex = 0;
+        _selectedAccount = null;
+        _selectedItem = null;
+        accountDropdown.IsVisible = false;
+        itemDropdown.IsVisible = false;
+        accountEntry.Unfocus();
+        itemEntry.Unfocus();
+        Calculate();
+    }
+
+    private async void OnDeleteEntryClicked(object sender, EventArgs e)
+    {
+        if (_editingSale == null || _editingSale.Id == 0) return;
+        bool confirmed = await DisplayAlert("Delete", "Delete this sale entry?", "Delete", "Cancel");
+        if (!confirmed) return;
+        await App.Database.QueryAsync<CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars='Sale' AND MainID=?", _editingSale.Id);
+        await App.Database.DeleteAsync(_editingSale);
+        await App.Database.UpdateLedgerClosingBalanceAsync(_editingSale.AccountID);
+        await DisplayAlert("Deleted", "Sale entry deleted.", "OK");
+        await Navigation.PopAsync();
     }
     internal ScrollView pageScrollView { get; private set; }
     internal Entry accountEntry { get; private set; }
@@ -30,8 +387,13 @@ public partial class SalePage : ContentPage
     internal Label bardanalabel { get; private set; }
     internal Label lagalabel { get; private set; }
     internal HorizontalStackLayout modifyActionsRow { get; private set; }
-
-    private static object FindResource(string key) => Application.Current!.Resources[key];
+    internal BoxView OverlayTouchBlocker { get; private set; }
+    internal Grid BackdropMenu { get; private set; }
+    internal Frame MenuContainer { get; private set; }
+    internal VerticalStackLayout AccountSelectionView { get; private set; }
+    internal VerticalStackLayout ReportView { get; private set; }
+    internal Grid BackdropAccount { get; private set; }
+    internal Frame AccountPopupContainer { get; private set; }
 
     private void InitializeComponent()
     {
@@ -54,7 +416,7 @@ public partial class SalePage : ContentPage
         {
             SelectionMode = SelectionMode.None,
             HeightRequest = 200,
-            ItemTemplate = new DataTemplate(LoadAccountItemTemplate)
+            ItemTemplate = CreateAccountItemTemplate()
         };
 
         accountDropdown = new Frame
@@ -89,7 +451,7 @@ public partial class SalePage : ContentPage
         {
             SelectionMode = SelectionMode.None,
             HeightRequest = 200,
-            ItemTemplate = new DataTemplate(LoadItemTemplate)
+            ItemTemplate = CreateItemCommissionTemplate()
         };
 
         itemDropdown = new Frame
@@ -312,6 +674,28 @@ public partial class SalePage : ContentPage
 
         pageScrollView = new ScrollView { Content = rootStack };
 
-        Content = pageScrollView;
+        // Overlays of the more menu and the account popup: hidden until shown
+        OverlayTouchBlocker = new BoxView { Color = Colors.Transparent, Opacity = 0, InputTransparent = true };
+
+        AccountSelectionView = new VerticalStackLayout { Spacing = 6 };
+        ReportView = new VerticalStackLayout { Spacing = 6, IsVisible = false, InputTransparent = true, Opacity = 0 };
+        var menuStack = new Grid();
+        menuStack.Children.Add(AccountSelectionView);
+        menuStack.Children.Add(ReportView);
+        MenuContainer = new Frame { Style = (Style)FindResource("Card"), Scale = 0.6, VerticalOptions = LayoutOptions.Center, Content = menuStack };
+        BackdropMenu = new Grid { IsVisible = false, InputTransparent = true, Opacity = 0, BackgroundColor = Color.FromArgb("#80000000") };
+        BackdropMenu.Children.Add(MenuContainer);
+
+        AccountPopupContainer = new Frame { Style = (Style)FindResource("Card"), Scale = 0.6, VerticalOptions = LayoutOptions.Center };
+        BackdropAccount = new Grid { IsVisible = false, InputTransparent = true, Opacity = 0, BackgroundColor = Color.FromArgb("#80000000") };
+        BackdropAccount.Children.Add(AccountPopupContainer);
+
+        var rootGrid = new Grid();
+        rootGrid.Children.Add(pageScrollView);
+        rootGrid.Children.Add(OverlayTouchBlocker);
+        rootGrid.Children.Add(BackdropMenu);
+        rootGrid.Children.Add(BackdropAccount);
+
+        Content = rootGrid;
     }
 }

@@ -1,5 +1,4 @@
 using Android.OS;
-using solver.mandi.app.ui.Views;
 using Microsoft.Maui.Storage;
 
 namespace solver.mandi.app.ui.Services
@@ -83,7 +82,7 @@ namespace solver.mandi.app.ui.Services
 
                 if (Shell.Current != null)
                 {
-                    await Shell.Current.GoToAsync("//MandiRates");
+                    await Shell.Current.GoToAsync("MandiRatesPage");
 
                     // Grouped notification — apply the city filter
                     if (type == "grouped" && data.TryGetValue("location", out var location))

@@ -1,0 +1,234 @@
+// Stand-in for the phone's main (UI) thread: one thread running a queue of work, as Android's main
+// looper does. It is the SynchronizationContext of that thread (awaits come back to it), MAUI's
+// dispatcher for every thread (with timers) and Essentials' MainThread. WaitIdle tells a caller
+// when the app has finished what a command started.
+using System.Diagnostics;
+using System.Runtime.ExceptionServices;
+using Microsoft.Maui.Dispatching;
+
+namespace Handset;
+
+public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherProvider
+{
+    private readonly object _gate = new();
+    private readonly Queue<(SendOrPostCallback Callback, object? State, bool Tick)> _queue = new();
+    private readonly Thread _thread;
+    private readonly Stopwatch _clock = Stopwatch.StartNew();
+    private long _lastWork;
+    private bool _working;
+    private int _asyncVoids;
+    private int _delayed;
+    private int _requests;
+
+    public Looper()
+    {
+        _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
+        _thread.Start();
+        DiagnosticListener.AllListeners.Subscribe(new RequestCounter(this));
+    }
+
+    // Run on the main thread after each piece of work (the phone's screen keeping up with the app).
+    public event Action? AfterWork;
+
+    // True while the app waits on the person (an open alert, prompt or popup).
+    public Func<bool> WaitingForUser { get; set; } = () => false;
+
+    public bool IsDispatchRequired => Thread.CurrentThread != _thread;
+
+    public IDispatcher GetForCurrentThread() => this;
+
+    public bool Dispatch(Action action)
+    {
+        Post(_ => action(), null);
+        return true;
+    }
+
+    public bool DispatchDelayed(TimeSpan delay, Action action)
+    {
+        Interlocked.Increment(ref _delayed);
+        Timer? timer = null;
+        timer = new Timer(_ =>
+        {
+            timer!.Dispose();
+            Post(_ => action(), null);
+            Interlocked.Decrement(ref _delayed);
+        });
+        timer.Change(delay, Timeout.InfiniteTimeSpan);
+        return true;
+    }
+
+    public IDispatcherTimer CreateTimer() => new LooperTimer(this);
+
+    public override void Post(SendOrPostCallback d, object? state) => Enqueue(d, state, false);
+
+    public override void Send(SendOrPostCallback d, object? state)
+    {
+        if (!IsDispatchRequired)
+            d(state);
+        else
+            Invoke(() => d(state));
+    }
+
+    public override SynchronizationContext CreateCopy() => this;
+
+    // An async void method (an event handler) started or finished on this thread.
+    public override void OperationStarted() => Interlocked.Increment(ref _asyncVoids);
+
+    public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
+
+    internal void PostTick(Action tick) => Enqueue(_ => tick(), null, true);
+
+    // Runs an action on the main thread and waits for it; its exception comes back to the caller.
+    public void Invoke(Action action)
+    {
+        if (!IsDispatchRequired)
+        {
+            action();
+            return;
+        }
+        ExceptionDispatchInfo? error = null;
+        using var done = new ManualResetEventSlim();
+        Post(_ =>
+        {
+            try { action(); }
+            catch (Exception ex) { error = ExceptionDispatchInfo.Capture(ex); }
+            finally { done.Set(); }
+        }, null);
+        done.Wait();
+        error?.Throw();
+    }
+
+    public T Invoke<T>(Func<T> func)
+    {
+        T result = default!;
+        Invoke(() => { result = func(); });
+        return result;
+    }
+
+    // Waits until the queue is empty, no request is on the network, no event handler is still
+    // running (unless it waits for the person) and nothing has run for the quiet time.
+    public bool WaitIdle(TimeSpan max, int quietMs = 150)
+    {
+        var until = _clock.ElapsedMilliseconds + (long)max.TotalMilliseconds;
+        while (_clock.ElapsedMilliseconds < until)
+        {
+            bool idle;
+            lock (_gate)
+                idle = _queue.Count == 0 && !_working && _delayed == 0 && Volatile.Read(ref _requests) == 0
+                    && ThreadPool.PendingWorkItemCount == 0
+                    && _clock.ElapsedMilliseconds - Interlocked.Read(ref _lastWork) >= quietMs;
+            if (idle && (Volatile.Read(ref _asyncVoids) <= 0 || Invoke(WaitingForUser)))
+                return true;
+            Thread.Sleep(10);
+        }
+        return false;
+    }
+
+    private void Enqueue(SendOrPostCallback callback, object? state, bool tick)
+    {
+        lock (_gate)
+        {
+            _queue.Enqueue((callback, state, tick));
+            Monitor.Pulse(_gate);
+        }
+    }
+
+    private void Loop()
+    {
+        SetSynchronizationContext(this);
+        while (true)
+        {
+            (SendOrPostCallback Callback, object? State, bool Tick) work;
+            lock (_gate)
+            {
+                while (_queue.Count == 0)
+                    Monitor.Wait(_gate);
+                work = _queue.Dequeue();
+                _working = true;
+            }
+            try
+            {
+                work.Callback(work.State);
+                AfterWork?.Invoke();
+            }
+            catch (Exception ex)
+            {
+                // On a phone an exception nobody catches on the main thread ends the app; here it is shown.
+                Phone.Print($"[crash] {ex}");
+            }
+            finally
+            {
+                if (!work.Tick)
+                    Interlocked.Exchange(ref _lastWork, _clock.ElapsedMilliseconds);
+                lock (_gate)
+                    _working = false;
+            }
+        }
+    }
+
+    // Counts the app's HTTP requests in flight, from .NET's own HttpClient diagnostics.
+    private sealed class RequestCounter : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
+    {
+        private readonly Looper _looper;
+
+        public RequestCounter(Looper looper) => _looper = looper;
+
+        public void OnNext(DiagnosticListener listener)
+        {
+            if (listener.Name == "HttpHandlerDiagnosticListener")
+                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut", StringComparison.Ordinal));
+        }
+
+        public void OnNext(KeyValuePair<string, object?> e)
+        {
+            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
+                Interlocked.Increment(ref _looper._requests);
+            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
+                Interlocked.Decrement(ref _looper._requests);
+        }
+
+        public void OnCompleted()
+        {
+        }
+
+        public void OnError(Exception error)
+        {
+        }
+    }
+
+    private sealed class LooperTimer : IDispatcherTimer
+    {
+        private readonly Looper _looper;
+        private Timer? _timer;
+
+        public LooperTimer(Looper looper) => _looper = looper;
+
+        public TimeSpan Interval { get; set; }
+        public bool IsRepeating { get; set; } = true;
+        public bool IsRunning => _timer != null;
+
+        public event EventHandler? Tick;
+
+        public void Start()
+        {
+            Stop();
+            var period = IsRepeating ? Interval : Timeout.InfiniteTimeSpan;
+            _timer = new Timer(_ => _looper.PostTick(OnTick), null, Interval, period);
+        }
+
+        public void Stop()
+        {
+            _timer?.Dispose();
+            _timer = null;
+        }
+
+        private void OnTick()
+        {
+            if (_timer == null)
+                return;
+            if (!IsRepeating)
+                Stop();
+            Tick?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
