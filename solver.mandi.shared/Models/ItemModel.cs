@@ -8,7 +8,7 @@ namespace solver.mandi.shared.Models
         [PrimaryKey, AutoIncrement]
         public int Id { get; set; }
         public string ItemName { get; set; }
-        // Commission in % of the amount; the others per sale (MarketFees, RDF) or per nug (Bardana, Laga).
+        // Commission, MarketFees and RDF in % of the amount; Bardana and Laga per nug.
         public double? Commission { get; set; }
         public double? MarketFees { get; set; }
         public double? RDF { get; set; }

@@ -101,6 +101,7 @@ public partial class MandiRatesPage : ContentPage
 
     private async void OnSubscribeSwipe(object? sender, EventArgs e)
     {
+        _cleanedUp = true;
         await Shell.Current.GoToAsync("ActivateSubscription");
     }
 

@@ -210,4 +210,6 @@ public class NotificationManager
     }
 
     public void Cancel(int id) => _shown.RemoveAll(n => n.Id == id);
+
+    public void CancelAll() => _shown.Clear();
 }

@@ -24,14 +24,21 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     {
         _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
         _thread.Start();
-        DiagnosticListener.AllListeners.Subscribe(new RequestCounter(this));
+        // Counts the app's HTTP requests in flight, from the activities HttpClient starts and stops.
+        ActivitySource.AddActivityListener(new ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
+            ActivityStarted = _ => Interlocked.Increment(ref _requests),
+            ActivityStopped = _ => Interlocked.Decrement(ref _requests),
+        });
     }
 
     // Run on the main thread after each piece of work (the phone's screen keeping up with the app).
     public event Action? AfterWork;
 
-    // True while the app waits on the person (an open alert, prompt or popup).
-    public Func<bool> WaitingForUser { get; set; } = () => false;
+    // How many of the app's event handlers wait on the person (open alerts, prompts and popups).
+    public Func<int> WaitingForUser { get; set; } = () => 0;
 
     public bool IsDispatchRequired => Thread.CurrentThread != _thread;
 
@@ -106,7 +113,7 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     }
 
     // Waits until the queue is empty, no request is on the network, no event handler is still
-    // running (unless it waits for the person) and nothing has run for the quiet time.
+    // running (but those waiting for the person) and nothing has run for the quiet time.
     public bool WaitIdle(TimeSpan max, int quietMs = 150)
     {
         var until = _clock.ElapsedMilliseconds + (long)max.TotalMilliseconds;
@@ -117,7 +124,7 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
                 idle = _queue.Count == 0 && !_working && _delayed == 0 && Volatile.Read(ref _requests) == 0
                     && ThreadPool.PendingWorkItemCount == 0
                     && _clock.ElapsedMilliseconds - Interlocked.Read(ref _lastWork) >= quietMs;
-            if (idle && (Volatile.Read(ref _asyncVoids) <= 0 || Invoke(WaitingForUser)))
+            if (idle && (Volatile.Read(ref _asyncVoids) <= 0 || Volatile.Read(ref _asyncVoids) <= Invoke(WaitingForUser)))
                 return true;
             Thread.Sleep(10);
         }
@@ -163,36 +170,6 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
                 lock (_gate)
                     _working = false;
             }
-        }
-    }
-
-    // Counts the app's HTTP requests in flight, from .NET's own HttpClient diagnostics.
-    private sealed class RequestCounter : IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object?>>
-    {
-        private readonly Looper _looper;
-
-        public RequestCounter(Looper looper) => _looper = looper;
-
-        public void OnNext(DiagnosticListener listener)
-        {
-            if (listener.Name == "HttpHandlerDiagnosticListener")
-                listener.Subscribe(this, name => name.StartsWith("System.Net.Http.HttpRequestOut", StringComparison.Ordinal));
-        }
-
-        public void OnNext(KeyValuePair<string, object?> e)
-        {
-            if (e.Key == "System.Net.Http.HttpRequestOut.Start")
-                Interlocked.Increment(ref _looper._requests);
-            else if (e.Key == "System.Net.Http.HttpRequestOut.Stop")
-                Interlocked.Decrement(ref _looper._requests);
-        }
-
-        public void OnCompleted()
-        {
-        }
-
-        public void OnError(Exception error)
-        {
         }
     }
 

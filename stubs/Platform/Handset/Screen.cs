@@ -1,11 +1,13 @@
 // Stand-in for the phone's screen under MAUI: the window's platform side (a handler with the
-// MauiContext), MAUI's alert/prompt subscription (the dialogs wait here for an answer), and the
-// page lifecycle a phone raises when a page is shown or left (Appearing, Disappearing, Loaded).
+// MauiContext), MAUI's alert/prompt subscription (the dialogs wait here for an answer), the popups
+// shown over the page, and the page lifecycle a phone raises when a page is shown or left
+// (Appearing, Disappearing, Loaded).
 using System.Reflection;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Internals;
+using CommunityToolkit.Maui.Views;
 using Microsoft.Maui.Handlers;
 
 namespace Handset;
@@ -16,6 +18,7 @@ public static class Screen
         typeof(Window).Assembly.GetType("Microsoft.Maui.Controls.Platform.IAlertManagerSubscription", true)!;
 
     private static readonly List<object> _dialogs = new();
+    private static readonly List<Popup> _popups = new();
     private static readonly HashSet<Page> _loaded = new();
     private static List<Page> _shown = new();
 
@@ -29,8 +32,18 @@ public static class Screen
 
     public static Page? CurrentPage => _shown.Count > 0 ? _shown[^1] : null;
 
-    internal static bool WaitingForUser =>
-        _dialogs.Count > 0 || _shown.Any(p => p is ContentPage { Content: CommunityToolkit.Maui.Views.Popup });
+    internal static int WaitingForUser => _dialogs.Count + _popups.Count;
+
+    // The popups open over the page, newest last.
+    public static IReadOnlyList<Popup> Popups => _popups;
+
+    internal static void ShowPopup(Popup popup, Page page)
+    {
+        popup.Parent = page;
+        _popups.Add(popup);
+    }
+
+    internal static void ClosePopup(Popup popup) => _popups.Remove(popup);
 
     // Gives the window its platform side, as the activity does when it creates the window.
     public static IMauiContext CreateContext(IServiceProvider appServices)
@@ -41,13 +54,16 @@ public static class Screen
 
     public static void Attach(Window window, IMauiContext context)
     {
+        // A new activity (the app started again): the old window's pages leave the screen.
+        foreach (var page in Enumerable.Reverse(_shown))
+            page.SendDisappearing();
+        _shown = new List<Page>();
+        _dialogs.Clear();
+        _popups.Clear();
         var handler = new WindowHandler();
         handler.SetMauiContext(context);
         window.Handler = handler;
-        var alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
-        alertManager.GetType().GetMethod("Subscribe")!.Invoke(alertManager, null);
         Window = window;
-        _shown = new List<Page>();
         Sync();
     }
 
@@ -71,6 +87,7 @@ public static class Screen
     {
         if (Window?.Page == null)
             return;
+        Subscribe(Window);
         var shown = new List<Page>();
         var page = Window.Navigation.ModalStack.LastOrDefault() ?? Window.Page;
         while (page != null)
@@ -78,7 +95,7 @@ public static class Screen
             shown.Add(page);
             page = page switch
             {
-                Shell shell => shell.Navigation.ModalStack.LastOrDefault() ?? shell.CurrentPage,
+                Shell shell => ShellPage(shell),
                 NavigationPage navigation => navigation.CurrentPage,
                 TabbedPage tabbed => tabbed.CurrentPage,
                 FlyoutPage flyout => flyout.Detail,
@@ -102,6 +119,27 @@ public static class Screen
     }
 
     internal static void Open(object dialog) => _dialogs.Add(dialog);
+
+    // The page of the shell's current tab: the top of its stack, or its content, made from the
+    // content template when the tab is first shown (as the platform's shell renderer does).
+    private static Page? ShellPage(Shell shell)
+    {
+        var section = shell.CurrentItem?.CurrentItem;
+        if (section == null)
+            return null;
+        if (section.Stack.Count > 1)
+            return section.Stack[^1];
+        return section.CurrentItem is IShellContentController content ? content.GetOrCreateContent() : null;
+    }
+
+    // The window's alert manager drops its subscription whenever the window's page changes; the
+    // platform subscribes it again.
+    private static void Subscribe(Window window)
+    {
+        var alertManager = typeof(Window).GetProperty("AlertManager", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
+        if (alertManager.GetType().GetProperty("Subscription")!.GetValue(alertManager) == null)
+            alertManager.GetType().GetMethod("Subscribe")!.Invoke(alertManager, null);
+    }
 
     // MAUI's internal alert subscription, made at run time for its internal interface.
     public class AlertSubscription : DispatchProxy

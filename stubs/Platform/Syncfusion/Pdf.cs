@@ -48,6 +48,9 @@ namespace Syncfusion.Pdf
 
         internal SharpDocument Document { get; } = new();
 
+        // Where the last grid ended (page index, y): a grid drawn later starts below it, not over it.
+        internal (int Page, double Y) GridEnd { get; set; }
+
         public PdfPageCollection Pages { get; }
 
         public void Save(Stream stream)
@@ -332,6 +335,13 @@ namespace Syncfusion.Pdf.Grid
                 y -= graphics.ClientHeight;
                 graphics = NextPage(pages, ref pageIndex);
             }
+            var end = page.Document.GridEnd;
+            if (end.Page > pageIndex || (end.Page == pageIndex && end.Y > y))
+            {
+                while (pageIndex < end.Page)
+                    graphics = NextPage(pages, ref pageIndex);
+                y = end.Y + Padding;
+            }
 
             foreach (var header in Headers)
                 DrawRow(header, true);
@@ -347,6 +357,7 @@ namespace Syncfusion.Pdf.Grid
                 }
                 DrawRow(row, false);
             }
+            page.Document.GridEnd = (pageIndex, y);
 
             void DrawRow(PdfGridRow row, bool isHeader)
             {

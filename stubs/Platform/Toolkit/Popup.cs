@@ -1,6 +1,7 @@
 // Stand-in for CommunityToolkit.Maui's Popup and its ShowPopupAsync extension (the toolkit's XAML
-// namespace maps to CommunityToolkit.Maui.Views): the popup's content is shown as a modal page
-// over the page that opens it, and Close() takes it away and ends ShowPopupAsync.
+// namespace maps to CommunityToolkit.Maui.Views): as the toolkit's dialog on a phone, the popup's
+// content is shown over the page that opens it (the page stays on screen and gets no Disappearing),
+// and Close() takes it away and ends ShowPopupAsync.
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Graphics;
 
@@ -11,7 +12,6 @@ namespace CommunityToolkit.Maui.Views;
 public class Popup : ContentView
 {
     private readonly TaskCompletionSource<object?> _closed = new();
-    private ContentPage? _host;
 
     public Color? Color { get; set; }
 
@@ -19,28 +19,24 @@ public class Popup : ContentView
 
     internal Task<object?> Closed => _closed.Task;
 
-    public async void Close()
+    public void Close()
     {
-        if (!_closed.TrySetResult(null))
-            return;
-        if (_host?.Navigation.ModalStack.Contains(_host) == true)
-            await _host.Navigation.PopModalAsync();
+        if (_closed.TrySetResult(null))
+            Handset.Screen.ClosePopup(this);
     }
 
-    internal async Task ShowOn(Page page)
+    internal void ShowOn(Page page)
     {
-        if (_closed.Task.IsCompleted)
-            return;
-        _host = new ContentPage { Content = this, BackgroundColor = Color };
-        await page.Navigation.PushModalAsync(_host);
+        if (!_closed.Task.IsCompleted)
+            Handset.Screen.ShowPopup(this, page);
     }
 }
 
 public static class PopupExtensions
 {
-    public static async Task<object?> ShowPopupAsync(this Page page, Popup popup)
+    public static Task<object?> ShowPopupAsync(this Page page, Popup popup)
     {
-        await popup.ShowOn(page);
-        return await popup.Closed;
+        popup.ShowOn(page);
+        return popup.Closed;
     }
 }
