@@ -69,6 +69,7 @@ public partial class CompanyProfilePage : ContentPage
         await _db.DeleteAllAsync("Payment");
         await _db.DeleteAllAsync("Receipt");
         await _db.DeleteAllAsync("Sale");
+        await _db.DeleteAllAsync("CustomerLedger");
 
         await DisplayAlert("Removed", "Company data removed successfully.", "OK");
         Application.Current!.MainPage = new NavigationPage(new SetupPage());

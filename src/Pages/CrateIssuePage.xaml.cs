@@ -68,6 +68,8 @@ public partial class CrateIssuePage : ContentPage
         CrateQtyEntry.Text = "";
         remarksEditor.Text = "";
         accountPopup.IsVisible = false;
+        accountListView.SelectedItem = null;
+        _editingReceipt = null;
     }
 
     private void OnAccountEntryTapped(object sender, EventArgs e)
@@ -231,6 +233,7 @@ public partial class CrateIssuePage : ContentPage
         if (!confirm)
             return;
 
+        await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", _editingReceipt.CrateBalance, _editingReceipt.AccountID);
         await App.Database.DeleteAsync(_editingReceipt);
 
         await DisplayAlert("Deleted", "Crate issue deleted.", "OK");
@@ -263,6 +266,7 @@ public partial class CrateIssuePage : ContentPage
             return false;
         }
         _editingReceipt ??= new CrateReceiptModel();
+        await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", _editingReceipt.CrateBalance, _editingReceipt.AccountID);
 
         _editingReceipt.EntryDate = datePicker.Date;
         _editingReceipt.AccountName = _selectedAccount.AccountName;

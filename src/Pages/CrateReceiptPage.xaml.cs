@@ -77,6 +77,7 @@ public partial class CrateReceiptPage : ContentPage
 		accountSearchBar.Text = "";
 		accountListView.SelectedItem = null;
 		accountListView.ItemsSource = _allAccounts;
+		_editingReceipt = null;
 	}
 
 	void OnAccountEntryTapped(object? sender, EventArgs e)
@@ -265,6 +266,7 @@ public partial class CrateReceiptPage : ContentPage
 			return;
 		}
 
+		await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", _editingReceipt.CrateBalance, _editingReceipt.AccountID);
 		await App.Database.DeleteAsync<CrateReceiptModel>(_editingReceipt);
 		await DisplayAlert("Deleted", "Crate receipt deleted.", "OK");
 		await Navigation.PopAsync();
@@ -301,6 +303,7 @@ public partial class CrateReceiptPage : ContentPage
 		{
 			_editingReceipt = new CrateReceiptModel();
 		}
+		await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", _editingReceipt.CrateBalance, _editingReceipt.AccountID);
 
 		_editingReceipt.EntryDate = datePicker.Date;
 		_editingReceipt.AccountName = _selectedAccount.AccountName;

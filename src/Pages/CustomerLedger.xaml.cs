@@ -240,6 +240,7 @@ public partial class CustomerLedger : ContentPage
 
             // Delete the ledger entry
             await App.Database.DeleteAsync(entry);
+            await App.Database.UpdateLedgerClosingBalanceAsync(entry.AccountID);
 
             // Refresh the ledger
             if (_selectedAccount != null)

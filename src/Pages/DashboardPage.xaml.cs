@@ -379,7 +379,7 @@ public partial class DashboardPage : ContentPage
     }
     private async void OnCrateReceiptListClicked(object sender, EventArgs e)
     {
-        await Navigation.PushAsync(new CrateIssueList());
+        await Navigation.PushAsync(new CrtPage());
     }
 
     private async void OnCrateIssueClicked(object sender, EventArgs e)

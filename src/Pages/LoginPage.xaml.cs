@@ -64,6 +64,7 @@ namespace solver.mandi.app.ui.Pages
             await _db.DeleteAllAsync("Payment");
             await _db.DeleteAllAsync("Receipt");
             await _db.DeleteAllAsync("Sale");
+            await _db.DeleteAllAsync("CustomerLedger");
 
             await DisplayAlert("Removed", "Company removed successfully", "OK");
             Application.Current.MainPage = new NavigationPage(new SetupPage());

@@ -227,7 +227,6 @@ namespace solver.mandi.app.ui.Pages
             }
 
             await App.Database.UpdateLedgerClosingBalanceAsync(_selectedAccount.AccountID);
-            _editingPayment = payment;
             return true;
         }
 
@@ -256,6 +255,7 @@ namespace solver.mandi.app.ui.Pages
                 "DELETE FROM CustomerLedger WHERE particulars='Payment' AND MainID=?", _editingPayment.Id);
 
             await App.Database.DeleteAsync(_editingPayment);
+            await App.Database.UpdateLedgerClosingBalanceAsync(_editingPayment.AccountID);
             await DisplayAlert("Deleted", "Payment entry deleted.", "OK");
             await Navigation.PopAsync();
         }

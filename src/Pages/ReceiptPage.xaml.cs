@@ -233,6 +233,7 @@ public partial class ReceiptPage : ContentPage
         if (!confirmed) return;
         await App.Database.QueryAsync<CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars='Receipt' AND MainID=?", _editingReceipt.Id);
         await App.Database.DeleteAsync(_editingReceipt);
+        await App.Database.UpdateLedgerClosingBalanceAsync(_editingReceipt.AccountID);
         await DisplayAlert("Deleted", "Receipt entry deleted.", "OK");
         await Navigation.PopAsync();
     }

@@ -286,7 +286,11 @@ public sealed class TextScreen
     }
 
     // Finds a view on the screen by name, text, placeholder or title ("#N" a row, "#N text" inside it).
-    public Element Find(string target) => Phone.Looper.Invoke(() => Find(target, _ => true).View);
+    public Element Find(string target) => Phone.Looper.Invoke(() =>
+    {
+        Build();
+        return Find(target, _ => true).View;
+    });
 
     public string Render() => Phone.Looper.Invoke(() =>
     {
@@ -509,8 +513,13 @@ public sealed class TextScreen
     private void Rows(Element list, IEnumerable? source, DataTemplate? template, object? empty, int depth, bool inRow)
     {
         var items = source?.Cast<object>().ToList() ?? new List<object>();
+        // As the platform's list adapter does, the header and footer join the list (their bindings and commands).
         if (list is StructuredItemsView { Header: View header })
+        {
+            if (header.Parent == null)
+                list.AddLogicalChild(header);
             Walk(header, depth, 0, inRow);
+        }
         if (items.Count == 0)
         {
             if (empty is View emptyView)
@@ -549,7 +558,11 @@ public sealed class TextScreen
                 Walk(content, depth, number, true);
         }
         if (list is StructuredItemsView { Footer: View footer })
+        {
+            if (footer.Parent == null)
+                list.AddLogicalChild(footer);
             Walk(footer, depth, 0, inRow);
+        }
     }
 
     // A view's line; Near is the labels shown since the last field or button, which find a field or

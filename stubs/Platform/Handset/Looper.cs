@@ -83,6 +83,9 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
 
     public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
 
+    // A new app start forgets the handlers a closed app left waiting (on an alert or popup nobody answered).
+    public void Forget() => Volatile.Write(ref _asyncVoids, 0);
+
     internal void PostTick(Action tick) => Enqueue(_ => tick(), null, true);
 
     // Runs an action on the main thread and waits for it; its exception comes back to the caller.

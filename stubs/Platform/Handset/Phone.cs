@@ -48,6 +48,7 @@ public static class Phone
             Looper.AfterWork += Screen.Sync;
             Looper.WaitingForUser = () => Screen.WaitingForUser;
         }
+        Looper.Forget();
         NotificationManager.Phone.CancelAll();
         DispatcherProvider.SetCurrent(Looper);
         SetDefault(typeof(FileSystem), "SetCurrent", new PhoneFileSystem(DataFolder));
