@@ -438,7 +438,7 @@ public sealed class TextScreen
         {
             var texts = Texts(element).ToList();
             var label = name ?? texts.FirstOrDefault() ?? element.GetType().Name;
-            Add(element, "tap", $"<tap {label}>", depth, row, inRow, texts.Prepend(name).ToArray());
+            Add(element, "tap", $"<tap {label}>", depth, row, inRow, texts.Prepend(name).Append(label).ToArray());
             if (element is Label)
                 return;
             depth += inRow ? 0 : 1;
