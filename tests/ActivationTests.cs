@@ -3,6 +3,7 @@ using Handset;
 using Microsoft.Maui.Controls.Internals;
 using solver.mandi.app.ui.Pages;
 using solver.mandi.shared.Models;
+using static solver.mandi.Tests.AppHost;
 
 namespace solver.mandi.Tests;
 
@@ -25,11 +26,6 @@ public class ActivationTests
     }
 
     // A view of the page in front, by name (Find looks among the lines of the last render).
-    internal static T View<T>(TextScreen screen, string name) where T : Element
-    {
-        screen.Render();
-        return (T)screen.Find(name);
-    }
 
     static int Logged(string request)
     {

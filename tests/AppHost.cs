@@ -66,4 +66,6 @@ public static class AppHost
         });
 
     public static List<T> All<T>() where T : new() => Database.GetAllAsync<T>().GetAwaiter().GetResult();
+
+    public static T View<T>(TextScreen screen, string name) where T : Element => (T)screen.Find(name);
 }

@@ -5,11 +5,7 @@ namespace solver.mandi.Tests;
 
 public class DashboardTests
 {
-    static string Text(TextScreen screen, string name)
-    {
-        screen.Render();    // Find looks among the lines of the last render
-        return ((Label)screen.Find(name)).Text;
-    }
+    static string Text(TextScreen screen, string name) => AppHost.View<Label>(screen, name).Text;
 
     [Fact] // job 26: dashboard
     public void Dashboard_shows_todays_figures_and_every_tile_opens_its_page()

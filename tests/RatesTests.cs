@@ -4,6 +4,7 @@ using Handset;
 using solver.mandi.app.ui.Models;
 using solver.mandi.app.ui.Pages;
 using solver.mandi.shared.Models;
+using static solver.mandi.Tests.AppHost;
 
 namespace solver.mandi.Tests;
 
@@ -29,11 +30,6 @@ public class RatesTests
     static List<string> Rows(TextScreen screen) =>
         screen.Render().Split('\n').Where(line => line.StartsWith('#')).ToList();
 
-    static T Find<T>(TextScreen screen, string name) where T : Element
-    {
-        screen.Render();    // Find looks among the lines of the last render
-        return (T)screen.Find(name);
-    }
 
     static string ServerFile(string name) => File.ReadAllText(Path.Combine(AppHost.Servers.StateDir, name));
 
@@ -75,11 +71,11 @@ public class RatesTests
     {
         var screen = OpenRates("R31");
         screen.Tap("☰");
-        var rate = (MandiRate)Find<Element>(screen, "#3").BindingContext;
+        var rate = (MandiRate)View<Element>(screen, "#3").BindingContext;
         screen.Tap("#3 ›");
 
         Assert.IsType<RateDetailPopup>(Screen.Popups.Single());
-        Assert.Equal((rate.Item, $"📍 {rate.City}, {rate.State}"), (Find<Label>(screen, "ItemLabel").Text, Find<Label>(screen, "LocationLabel").Text));
+        Assert.Equal((rate.Item, $"📍 {rate.City}, {rate.State}"), (View<Label>(screen, "ItemLabel").Text, View<Label>(screen, "LocationLabel").Text));
         Assert.Equal("4", ServerFile("free-views/R31.txt").Trim());
 
         screen.Tap("Send Enquiry");
@@ -88,7 +84,7 @@ public class RatesTests
 
         screen.Type("EnquiryEditor", "Need 20 bags by Friday");
         screen.Tap("Send Enquiry");
-        Assert.True(Find<Label>(screen, "EnquirySentLabel").IsVisible);
+        Assert.True(View<Label>(screen, "EnquirySentLabel").IsVisible);
         var enquiry = Recorded("enquiries.jsonl", "\"R31\"");    // the only one: the empty enquiry was not sent
         Assert.Equal((rate.Id, "Need 20 bags by Friday"), (enquiry.GetProperty("rate_id").GetInt32(), enquiry.GetProperty("enquiry_message").GetString()));
         Assert.Single(ServerFile("enquiries.jsonl").Split('\n'), l => l.Contains("\"R31\""));
@@ -105,7 +101,7 @@ public class RatesTests
         Assert.IsType<ActivateSubscriptionPage>(screen.Page);
         screen.Type("CodeEntry", "PAID-2026");
         screen.Tap("ActivateButton");
-        Assert.Equal("Activation code is not valid.", Find<Label>(screen, "StatusLabel").Text);
+        Assert.Equal("Activation code is not valid.", View<Label>(screen, "StatusLabel").Text);
     }
 
     [Fact] // job 33: push notifications
@@ -161,11 +157,11 @@ public class RatesTests
         var screen = OpenRates("R-refused");
         screen.Tap("#1 Subscribe");
         screen.Type("CodeEntry", "ABC");
-        Assert.False(Find<Button>(screen, "ActivateButton").IsEnabled);
+        Assert.False(View<Button>(screen, "ActivateButton").IsEnabled);
 
         screen.Type("CodeEntry", "1234");
         screen.Tap("ActivateButton");
-        var button = Find<Button>(screen, "ActivateButton");
+        var button = View<Button>(screen, "ActivateButton");
         Assert.Equal((true, "Activate Karo"), (button.IsEnabled, button.Text));
 
         screen.Back();
@@ -198,10 +194,10 @@ public class RatesTests
         var screen = OpenRates("R-card");
         foreach (var target in new[] { "#2", "#2 Report" })
         {
-            var rate = (MandiRate)Find<Element>(screen, "#2").BindingContext;
+            var rate = (MandiRate)View<Element>(screen, "#2").BindingContext;
             screen.Tap(target);
             Assert.IsType<RateDetailPopup>(Screen.Popups.Single());
-            Assert.Equal((rate.Item, rate.PricePerQuintalDisplay), (Find<Label>(screen, "ItemLabel").Text, Find<Label>(screen, "RateBadgeLabel").Text));
+            Assert.Equal((rate.Item, rate.PricePerQuintalDisplay), (View<Label>(screen, "ItemLabel").Text, View<Label>(screen, "RateBadgeLabel").Text));
             screen.Tap("✕");
             Assert.Empty(Screen.Popups);
         }

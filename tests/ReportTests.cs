@@ -3,6 +3,7 @@ using Handset;
 using solver.mandi.shared.Models;
 using solver.mandi.shared.Services;
 using static solver.mandi.Tests.SaleTests;
+using static solver.mandi.Tests.AppHost;
 
 namespace solver.mandi.Tests;
 

@@ -1,5 +1,6 @@
 using Device;
 using solver.mandi.shared.Models;
+using static solver.mandi.Tests.AppHost;
 
 namespace solver.mandi.Tests;
 
@@ -32,12 +33,6 @@ public class SaleTests
     }
 
     // Find answers from the screen as last drawn: draw it first.
-    internal static T View<T>(TextScreen screen, string name) where T : Element
-    {
-        screen.Render();
-        return (T)screen.Find(name);
-    }
-
     internal static string Text(TextScreen screen, string name) => View<Label>(screen, name).Text;
 
     internal static double Closing(string customer) =>

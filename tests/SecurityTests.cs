@@ -3,6 +3,7 @@ using Handset;
 using solver.mandi.app.ui.Pages;
 using solver.mandi.shared.Models;
 using static solver.mandi.Tests.ActivationTests;
+using static solver.mandi.Tests.AppHost;
 
 namespace solver.mandi.Tests;
 
