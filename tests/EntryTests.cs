@@ -55,7 +55,7 @@ public class EntryTests
         screen.Tab("Reports");
         screen.Tap("Receipt Book");
         screen.Tap("#1 Edit");
-        Assert.Equal("300.00", MastersTests.Field(screen, "amountEntry"));
+        Assert.Equal("300.00", AppHost.View<InputView>(screen, "amountEntry").Text);
         Assert.Contains("Receipt updated.", Save(screen, "Save Receipt", "450"));
         Assert.Equal(450, Assert.Single(AppHost.All<ReceiptModel>()).Amount);
         Assert.Equal("450.00", Assert.Single(AppHost.All<CustomerLedgerModel>()).cr);
@@ -163,7 +163,7 @@ public class EntryTests
         screen.Tab("Reports");
         screen.Tap(register);
         screen.Tap("#1 Edit");
-        Assert.Equal("Ramesh", MastersTests.Field(screen, "accountEntry"));
+        Assert.Equal("Ramesh", AppHost.View<InputView>(screen, "accountEntry").Text);
         screen.Type("CrateQtyEntry", "4");
         screen.Tap(save);
         screen.Answer("OK");

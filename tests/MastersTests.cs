@@ -20,13 +20,6 @@ public class MastersTests
         screen.Tap("Save Customer");
     }
 
-    // The text in a field of the page in front (Find looks among the lines of the last render).
-    internal static string? Field(TextScreen screen, string name)
-    {
-        screen.Render();
-        return ((InputView)screen.Find(name)).Text;
-    }
-
     [Fact] // job 9: customer add/edit
     public void Customer_is_saved_with_its_openings_and_edited_from_the_list()
     {
@@ -103,7 +96,7 @@ public class MastersTests
         {
             screen.Tap($"#1 {button}");
             Assert.Equal(page, screen.Page!.GetType().Name);
-            Assert.Equal("Suresh", Field(screen, field));
+            Assert.Equal("Suresh", AppHost.View<InputView>(screen, field).Text);
             screen.Back();
         }
     }
@@ -134,7 +127,7 @@ public class MastersTests
         Assert.Contains("#1  \"🥬\"  \"Tomato\"  \"Commission: 5%\"", list);
         Assert.DoesNotContain("Potato", list);
         screen.Tap("#1 Edit");
-        Assert.Equal("5.00", Field(screen, "CommissionEntry"));
+        Assert.Equal("5.00", AppHost.View<InputView>(screen, "CommissionEntry").Text);
         screen.Type("CommissionEntry", "7.5");
         screen.Tap("Save Item");
         screen.Answer("OK");
@@ -162,7 +155,7 @@ public class MastersTests
         screen.Type("ItemSearchBar", "blu");
         Assert.DoesNotContain("Red", screen.Render());
         screen.Tap("#1");
-        Assert.Equal("Blue", Field(screen, "CrateTypeNameEntry"));
+        Assert.Equal("Blue", AppHost.View<InputView>(screen, "CrateTypeNameEntry").Text);
         screen.Type("CrateTypeNameEntry", "Blue Big");
         screen.Tap("Save");
         screen.Answer("OK");
