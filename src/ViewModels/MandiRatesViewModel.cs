@@ -103,7 +103,6 @@ public partial class MandiRatesViewModel : ObservableObject
     [RelayCommand]
     private async Task RefreshAsync()
     {
-        IsRefreshing = true;
         _currentFilter = BuildFilter(page: 1);
         await LoadRatesAsync(reset: true);
         // Load errors are caught inside, so this line is always reached.

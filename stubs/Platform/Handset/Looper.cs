@@ -24,13 +24,18 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     {
         _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
         _thread.Start();
-        // Counts the app's HTTP requests in flight, from the activities HttpClient starts and stops.
+        // Counts the app's HTTP requests in flight, from the activities HttpClient starts and stops; a stop
+        // counts as work, so the quiet time also covers reading the response's body after its headers.
         ActivitySource.AddActivityListener(new ActivityListener
         {
             ShouldListenTo = source => source.Name == "System.Net.Http",
             Sample = (ref ActivityCreationOptions<ActivityContext> _) => ActivitySamplingResult.AllData,
             ActivityStarted = _ => Interlocked.Increment(ref _requests),
-            ActivityStopped = _ => Interlocked.Decrement(ref _requests),
+            ActivityStopped = _ =>
+            {
+                Interlocked.Exchange(ref _lastWork, _clock.ElapsedMilliseconds);
+                Interlocked.Decrement(ref _requests);
+            },
         });
     }
 
