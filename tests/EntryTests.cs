@@ -60,6 +60,9 @@ public class EntryTests
         Assert.Equal(450, Assert.Single(AppHost.All<ReceiptModel>()).Amount);
         Assert.Equal("450.00", Assert.Single(AppHost.All<CustomerLedgerModel>()).cr);
         Assert.Equal(550, Closing("Ramesh"));
+        Choose(screen, "Ramesh");   // the form after an update takes a new receipt
+        Assert.Contains("Receipt saved.", Save(screen, "Save Receipt", "100"));
+        Assert.Equal([450.0, 100.0], AppHost.All<ReceiptModel>().Select(r => r.Amount));
 
         screen.Back();
         screen.Tap("#1 Edit");
@@ -68,9 +71,9 @@ public class EntryTests
         screen.Answer("Delete");
         screen.Answer("OK");
         Assert.Equal("RecPage", screen.Page!.GetType().Name);
-        Assert.Empty(AppHost.All<ReceiptModel>());
-        Assert.Empty(AppHost.All<CustomerLedgerModel>());
-        Assert.Equal(1000, Closing("Ramesh"));
+        Assert.Equal([100.0], AppHost.All<ReceiptModel>().Select(r => r.Amount));
+        Assert.Equal("100.00", Assert.Single(AppHost.All<CustomerLedgerModel>()).cr);
+        Assert.Equal(900, Closing("Ramesh"));
     }
 
     [Fact] // job 15: payment entry
@@ -95,15 +98,18 @@ public class EntryTests
         screen.Tap("#1 Edit");
         Assert.Contains("Payment updated.", Save(screen, "Save Payment", "80", "freight"));
         Assert.Equal(1280, Closing("Ramesh"));
+        Choose(screen, "Ramesh");
+        Assert.Contains("Payment saved.", Save(screen, "Save Payment", "30"));
+        Assert.Equal([200.0, 80.0, 30.0], AppHost.All<PaymentModel>().Select(p => p.Amount));
 
         screen.Back();
         screen.Tap("#1 Edit");
         screen.Tap("Delete Entry");
         screen.Answer("Delete");
         screen.Answer("OK");
-        Assert.Equal([200.0], AppHost.All<PaymentModel>().Select(p => p.Amount));
-        Assert.Equal(["200.00"], AppHost.All<CustomerLedgerModel>().Select(l => l.dr));
-        Assert.Equal(1200, Closing("Ramesh"));
+        Assert.Equal([200.0, 30.0], AppHost.All<PaymentModel>().Select(p => p.Amount));
+        Assert.Equal(["200.00", "30.00"], AppHost.All<CustomerLedgerModel>().Select(l => l.dr));
+        Assert.Equal(1230, Closing("Ramesh"));
     }
 
     [Fact] // customers made in the app: own AccountIDs, ledgers and balances; a receipt lowers a Dr balance, raises a Cr one

@@ -37,7 +37,7 @@ public class MastersTests
         screen.Answer("OK");
         Assert.Equal("MastersPage", screen.Page!.GetType().Name);
         var saved = Assert.Single(AppHost.All<AccountModel>());
-        Assert.Equal((1, "Ramesh", -1500.0, -12.0), (saved.AccountID, saved.AccountName, saved.ledgerbalance, saved.cratebalance));
+        Assert.Equal((1, "Ramesh", -1500.0, -1500.0, -12.0), (saved.AccountID, saved.AccountName, saved.ledgerbalance, saved.ledgerclosingbalance, saved.cratebalance));
 
         screen.Tap("Customer List");
         screen.Tap("#1 Edit");
@@ -52,7 +52,9 @@ public class MastersTests
         screen.Tap("Save Customer");
         screen.Answer("OK");
         saved = Assert.Single(AppHost.All<AccountModel>());
-        Assert.Equal((1, "Ramesh", 200.0, 3.0), (saved.AccountID, saved.AccountName, saved.ledgerbalance, saved.cratebalance));
+        Assert.Equal((1, "Ramesh", 200.0, 200.0, 3.0), (saved.AccountID, saved.AccountName, saved.ledgerbalance, saved.ledgerclosingbalance, saved.cratebalance));
+        screen.Tab("Dashboard");
+        Assert.Equal("₹200", AppHost.View<Label>(screen, "outstandingAmountLabel").Text);
     }
 
     [Fact] // a demo company keeps five customers at most

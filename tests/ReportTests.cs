@@ -193,8 +193,10 @@ public class ReportTests
                 await save(2, T.AddDays(-2), 250, "cheque 123");
                 await save(3, T.AddDays(-20), 90, "cash");
             }
+            await Ledger(db, 1, T, "Receipt", 0, 500, 1);
+            await Ledger(db, 1, T, "Payment", 500, 0, 1);
         });
-        foreach (var (book, editor) in new[] { ("Receipt Book", "ReceiptPage"), ("Payment Book", "PaymentPage") })
+        foreach (var (book, editor, closing) in new[] { ("Receipt Book", "ReceiptPage", 1500.0), ("Payment Book", "PaymentPage", 1000) })
         {
             Report(screen, book);
             Assert.Contains("\"Ram Lal\"", Assert.Single(Rows(screen)));   // today only
@@ -213,7 +215,9 @@ public class ReportTests
             screen.Tap("#1 Delete");
             screen.Answer("Delete");
             Assert.Single(Rows(screen));
+            Assert.Equal(closing, AppHost.All<AccountModel>()[0].ledgerclosingbalance);   // Ram Lal's, without the deleted entry
         }
+        Assert.Empty(AppHost.All<CustomerLedgerModel>());
         Assert.Equal(new[] { 250.0, 90 }, AppHost.All<ReceiptModel>().Select(r => r.Amount).Order().Reverse());
         Assert.Equal(new[] { 250.0, 90 }, AppHost.All<PaymentModel>().Select(r => r.Amount).Order().Reverse());
     }
@@ -229,7 +233,7 @@ public class ReportTests
                 await Crates(db, 2, T.AddDays(-2), entry, 4, "green");
             }
         });
-        foreach (var (register, entry, editor) in new[] { ("Crate Issue Register", "Isu", "CrateIssuePage"), ("Crate Receipt Register", "Rec", "CrateReceiptPage") })
+        foreach (var (register, entry, editor, crates) in new[] { ("Crate Issue Register", "Isu", "CrateIssuePage", -9.0), ("Crate Receipt Register", "Rec", "CrateReceiptPage", -5) })
         {
             Report(screen, register);
             Assert.Contains("\"Ram Lal\"", Assert.Single(Rows(screen)));   // today's, of its own kind
@@ -246,6 +250,7 @@ public class ReportTests
             screen.Answer("Delete");
             Assert.Empty(Rows(screen));
             Assert.DoesNotContain(AppHost.All<CrateReceiptModel>(), c => c.Entry == entry && c.AccountID == 2);
+            Assert.Equal(crates, AppHost.All<AccountModel>()[1].cratebalance);   // Shyam Traders' -5 less the deleted entry's 4
         }
         Assert.Equal(2, AppHost.All<CrateReceiptModel>().Count);
     }

@@ -15,6 +15,8 @@ public class SecurityTests
         s.SecurityEnabled = true;
         s.PinCode = pin;
         await db.SaveAsync(s);
+        await db.SaveAsync(new AccountModel { AccountID = 1, AccountName = "Raju" });
+        await db.SaveAsync(new CustomerLedgerModel { AccountID = 1, particulars = "Sale", dr = "500", MainID = 1 });
     };
 
     static void Keys(TextScreen screen, string keys)
@@ -122,6 +124,8 @@ public class SecurityTests
         screen.Answer("Yes, Reset");
         Assert.Equal("SetupPage", Page(screen));
         Assert.Empty(AppHost.All<SettingsModel>());
+        Assert.Empty(AppHost.All<AccountModel>());
+        Assert.Empty(AppHost.All<CustomerLedgerModel>());
     }
 
     static TextScreen OpenSecuritySettings(string? pin = null)
@@ -184,6 +188,8 @@ public class SecurityTests
         screen.Answer("Yes, Reset");
         Assert.Equal("SetupPage", Page(screen));
         Assert.Empty(AppHost.All<SettingsModel>());
+        Assert.Empty(AppHost.All<AccountModel>());
+        Assert.Empty(AppHost.All<CustomerLedgerModel>());
         Assert.Equal("SetupPage", Page(AppHost.Restart()));
     }
 

@@ -85,6 +85,7 @@ public partial class CrateIssueList : ContentPage
 				$"Delete crate issue for {sel.CrateReceipt.AccountName}?", "Delete", "Cancel");
 			if (!confirm) return;
 
+			await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", sel.CrateReceipt.CrateBalance, sel.CrateReceipt.AccountID);
 			await App.Database.DeleteAsync(sel.CrateReceipt);
 			InventoryItems.Remove(sel);
 			_allReceipts.Remove(sel);

@@ -78,6 +78,7 @@ public partial class CrtPage : ContentPage
                 "Delete", "Cancel");
             if (!confirm) return;
 
+            await App.Database.QueryAsync<AccountModel>("UPDATE Account SET cratebalance = IFNULL(cratebalance, 0) - ? WHERE AccountID = ?", sel.CrateReceipt.CrateBalance, sel.CrateReceipt.AccountID);
             await App.Database.DeleteAsync(sel.CrateReceipt);
             InventoryItems.Remove(sel);
             _allReceipts.Remove(sel);

@@ -95,6 +95,7 @@ public partial class CustomerPage : ContentPage
         if (Insertid > 0)
         {
             await App.Database.QueryAsync<CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars='Op. Bal' and MainID = ?", Customer.Id);
+            await App.Database.UpdateLedgerClosingBalanceAsync(Customer.AccountID);
             await DisplayAlert("Saved", $"Customer '{Customer.AccountName}' saved successfully!", "OK");
             await Navigation.PopAsync();
         }

@@ -77,7 +77,10 @@ public partial class PayPage : ContentPage
             bool confirm = await DisplayAlert("Delete", $"Delete payment for {sel.Payment.AccountName}?", "Delete", "Cancel");
             if (!confirm) return;
 
+            await App.Database.QueryAsync<CustomerLedgerModel>(
+                "DELETE FROM CustomerLedger WHERE particulars='Payment' AND MainID=?", sel.Payment.Id);
             await App.Database.DeleteAsync(sel.Payment);
+            await App.Database.UpdateLedgerClosingBalanceAsync(sel.Payment.AccountID);
             InventoryItems.Remove(sel);
             _allPayments.Remove(sel);
         }

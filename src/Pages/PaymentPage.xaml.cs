@@ -227,6 +227,7 @@ namespace solver.mandi.app.ui.Pages
             }
 
             await App.Database.UpdateLedgerClosingBalanceAsync(_selectedAccount.AccountID);
+            _editingPayment = payment;
             return true;
         }
 
@@ -240,6 +241,7 @@ namespace solver.mandi.app.ui.Pages
             balanceLabel.IsVisible = false;
             accountDropdown.IsVisible = false;
             accountEntry.Unfocus();
+            _editingPayment = null;
         }
 
         private async void OnDeleteEntryClicked(object sender, EventArgs e)

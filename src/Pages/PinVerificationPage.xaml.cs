@@ -63,6 +63,16 @@ namespace solver.mandi.app.ui.Pages
             if (!confirm) return;
 
             await App.Database.DeleteAllAsync("settings");
+            await App.Database.DeleteAllAsync("Account");
+            await App.Database.DeleteAllAsync("CrateType");
+            await App.Database.DeleteAllAsync("Items");
+            await App.Database.DeleteAllAsync("Users");
+            await App.Database.DeleteAllAsync("CrateReceipt");
+            await App.Database.DeleteAllAsync("Crates");
+            await App.Database.DeleteAllAsync("Payment");
+            await App.Database.DeleteAllAsync("Receipt");
+            await App.Database.DeleteAllAsync("Sale");
+            await App.Database.DeleteAllAsync("CustomerLedger");
             App.LicenseNo = "";
             App.isStandAlone = false;
             App.CompanyName = "";

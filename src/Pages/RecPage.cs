@@ -65,7 +65,9 @@ namespace solver.mandi.app.ui.Pages
             {
                 if (!await DisplayAlert("Delete", $"Delete receipt for {sel.Receipt.AccountName}?", "Delete", "Cancel"))
                     return;
+                await App.Database.QueryAsync<solver.mandi.shared.Models.CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars='Receipt' AND MainID=?", sel.Receipt.Id);
                 await App.Database.DeleteAsync(sel.Receipt);
+                await App.Database.UpdateLedgerClosingBalanceAsync(sel.Receipt.AccountID);
                 InventoryItems.Remove(sel);
                 _allReceipts.Remove(sel);
             }

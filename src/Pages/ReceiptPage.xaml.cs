@@ -8,7 +8,7 @@ public partial class ReceiptPage : ContentPage
 {
     private List<AccountModel> _allAccounts = new();
     private AccountModel? _selectedAccount;
-    private readonly ReceiptModel? _editingReceipt;
+    private ReceiptModel? _editingReceipt;
     private bool _settingAccountText;
     public ReceiptPage(ReceiptModel? receiptToEdit = null)
     {
@@ -224,6 +224,7 @@ public partial class ReceiptPage : ContentPage
         balanceLabel.IsVisible = false;
         accountDropdown.IsVisible = false;
         accountEntry.Unfocus();
+        _editingReceipt = null;
     }
 
     private async void OnDeleteEntryClicked(object sender, EventArgs e)

@@ -104,6 +104,16 @@ public partial class SecuritySettingsPage : ContentPage
         if (!confirmed) return;
 
         await App.Database.DeleteAllAsync("settings");
+        await App.Database.DeleteAllAsync("Account");
+        await App.Database.DeleteAllAsync("CrateType");
+        await App.Database.DeleteAllAsync("Items");
+        await App.Database.DeleteAllAsync("Users");
+        await App.Database.DeleteAllAsync("CrateReceipt");
+        await App.Database.DeleteAllAsync("Crates");
+        await App.Database.DeleteAllAsync("Payment");
+        await App.Database.DeleteAllAsync("Receipt");
+        await App.Database.DeleteAllAsync("Sale");
+        await App.Database.DeleteAllAsync("CustomerLedger");
 
         App.LicenseNo = "";
         App.isStandAlone = false;
