@@ -53,9 +53,7 @@ public class RatesTests
 
         screen.Tap("Load More");
         Assert.Equal(72, Rows(screen).Count);
-        // Pulled down: the platform sets the RefreshView refreshing, which runs its command.
-        Phone.Looper.Invoke(() => screen.Page!.GetVisualTreeDescendants().OfType<RefreshView>().First().IsRefreshing = true);
-        screen.WaitIdle();
+        screen.Pull();
         Assert.Equal(50, Rows(screen).Count);
 
         screen.Tap("☰");

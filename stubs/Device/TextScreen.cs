@@ -29,6 +29,7 @@ public sealed class TextScreen
           toggle <target>            flip a switch or check box
           tap <target>               tap a button, tap target, swipe item, toolbar item or row (#N)
           tab <title>                switch the shell's tab
+          pull [target]              pull a list down to refresh it (the one holding the target, else the first)
           back                       the phone's back button
           answer <text>              answer the open alert (its button text, yes/ok or no/cancel) or prompt (the text)
           cancel                     cancel the open alert, prompt or action sheet
@@ -118,6 +119,7 @@ public sealed class TextScreen
                 case "toggle": Toggle(rest); break;
                 case "tap": Tap(rest); break;
                 case "tab": Tab(rest); break;
+                case "pull": Pull(rest); break;
                 case "back": Back(); break;
                 case "answer": Answer(rest); break;
                 case "cancel": Cancel(); break;
@@ -212,6 +214,22 @@ public sealed class TextScreen
         else
             shell.CurrentItem.CurrentItem = section;
     });
+
+    // The finger pulls a RefreshView down: the platform sets it refreshing, which runs its command.
+    public void Pull(string target = "") => Do(() =>
+    {
+        var views = target.Length == 0 ? _nodes.Select(n => n.View) : new[] { Find(target, _ => true).View };
+        var pulled = views.Select(RefreshHolder).FirstOrDefault(r => r != null) ?? throw new ScreenException("nothing on the screen to pull down");
+        Focus(null);
+        pulled.IsRefreshing = true;
+    });
+
+    private static RefreshView? RefreshHolder(Element? element)
+    {
+        while (element != null && element is not RefreshView)
+            element = element.Parent;
+        return element as RefreshView;
+    }
 
     public void Back() => Do(dialog: true, action: () =>
     {
