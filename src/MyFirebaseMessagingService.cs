@@ -45,7 +45,7 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
             intent.PutExtra(kv.Key, kv.Value);
 
         var pending = PendingIntent.GetActivity(this, 0, intent,
-            PendingIntentFlags.Immutable | PendingIntentFlags.OneShot);
+            PendingIntentFlags.Immutable | PendingIntentFlags.OneShot | PendingIntentFlags.UpdateCurrent);
 
         var builder = new Notification.Builder(this, "mandi_rates_channel")
             .SetSmallIcon(Resource.Mipmap.appicon)

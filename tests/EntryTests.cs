@@ -136,6 +136,24 @@ public class EntryTests
         var list = screen.Render();
         Assert.Contains("#1  \"Ramesh\"  \"₹400.00\"  \"Dr.\"", list);
         Assert.Contains("#2  \"Suresh\"  \"₹300.00\"  \"Cr.\"", list);
+
+        // a receipt, then a payment, moved to the other customer: each balance is as if it was made there
+        screen.Tab("Entries");
+        screen.Tab("Entries");
+        screen.Tap("New Payment");
+        Choose(screen, "Ramesh");
+        Save(screen, "Save Payment", "100");
+        foreach (var (book, button, ramesh, suresh) in new[] { ("Receipt Book", "Save Receipt", 600.0, -400.0), ("Payment Book", "Save Payment", 500, -300) })
+        {
+            screen.Tab("Reports");
+            screen.Tab("Reports");
+            screen.Tap(book);
+            screen.Type("searchBar", "Ramesh");
+            screen.Tap("#1 Edit");
+            Choose(screen, "Suresh");
+            Save(screen, button, "100");
+            Assert.Equal((ramesh, suresh), (Closing("Ramesh"), Closing("Suresh")));
+        }
     }
 
     static double Crates() => AppHost.All<AccountModel>().Single().cratebalance ?? double.NaN;

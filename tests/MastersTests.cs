@@ -82,7 +82,7 @@ public class MastersTests
         var screen = AppHost.StartActivated(seed: async db =>
         {
             await db.SaveAsync(new AccountModel { AccountName = "Ramesh", Phone = "98100", area = "Azadpur", ledgerbalance = 1000 });
-            await db.SaveAsync(new AccountModel { AccountName = "Suresh", Phone = "98200", area = "Okhla", ledgerbalance = -250 });
+            await db.SaveAsync(new AccountModel { AccountName = "Suresh", Phone = "98200", area = "Okhla", ledgerbalance = -250, AccountsGroupName = "Sundry Creditors" });
         });
         screen.Tab("Masters");
         screen.Tap("Customer List");
@@ -101,6 +101,12 @@ public class MastersTests
             Assert.Equal("Suresh", AppHost.View<InputView>(screen, field).Text);
             screen.Back();
         }
+
+        screen.Tap("#1 Edit");   // the list, shown again after a save, shows the customer as saved
+        screen.Type("accountNameEntry", "Suresh Kumar");
+        screen.Tap("Save Customer");
+        screen.Answer("OK");
+        Assert.Contains("#1  \"Suresh Kumar\"  \"Okhla\"", screen.Render());
     }
 
     [Fact] // job 11: items

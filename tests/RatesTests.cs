@@ -1,8 +1,11 @@
+using System.Reflection;
 using System.Text.Json;
 using Device;
 using Handset;
 using solver.mandi.app.ui.Models;
 using solver.mandi.app.ui.Pages;
+using solver.mandi.app.ui.Services;
+using solver.mandi.app.ui.ViewModels;
 using solver.mandi.shared.Models;
 using static solver.mandi.Tests.AppHost;
 
@@ -111,6 +114,8 @@ public class RatesTests
         Assert.Equal("token-R33", stored["fcm_token"]);
         Assert.Equal("R33", Recorded("fcm-tokens.jsonl", "token-R33").GetProperty("license_no").GetString());
 
+        screen.Tap("MandiTickerFrame");   // the rates page is open when two messages come, the newest is opened
+        screen.Push("Azadpur rates", "Tomato steady", "type=grouped,location=Azadpur");
         screen.Push("Indore rates", "Onion up today", "type=grouped,location=Indore");
         Assert.Equal("[notification] Indore rates: Onion up today", Phone.Printed.Last());
 
@@ -143,6 +148,14 @@ public class RatesTests
 
         screen.Tap("Clear");
         Assert.Equal(50, Rows(screen).Count);
+        // a Load More that fails (the server answers 404) leaves the next page to the next Load More
+        var api = typeof(MandiRatesViewModel).GetField("_api", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(screen.Page!.BindingContext);
+        var baseUrl = typeof(MandiApiService).GetField("_baseUrl", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var url = baseUrl.GetValue(api);
+        baseUrl.SetValue(api, url + "gone/");
+        screen.Tap("Load More");
+        Assert.Equal(50, Rows(screen).Count);
+        baseUrl.SetValue(api, url);
         screen.Tap("Load More");
         Assert.Equal(72, Rows(screen).Count);
         Assert.Equal(72, Rows(screen).Select(row => row[row.IndexOf(' ')..]).Distinct().Count());

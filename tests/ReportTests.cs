@@ -81,7 +81,7 @@ public class ReportTests
         {
             await Sale(db, 1, T.AddDays(-40), 5, 500);      // before the range: into the opening
             await Receipt(db, 1, T.AddDays(-30), 200);      // on the first day
-            await Sale(db, 1, T.AddDays(-1), 3, 300);       // on the last day
+            await Sale(db, 1, T.AddDays(-1).AddHours(10), 3, 300);   // on the last day, at 10:00
             await Receipt(db, 1, T, 100);                   // after the range
             await Sale(db, 2, T.AddDays(-5), 9, 900);       // another customer
         }), "Customer Ledger");
@@ -159,7 +159,7 @@ public class ReportTests
         var screen = Report(Start(async db =>
         {
             await Sale(db, 1, T.AddDays(-3), 10, 2000);
-            await Sale(db, 1, T, 4, 300);
+            await Sale(db, 1, T.AddHours(10), 4, 300);      // on the last day, at 10:00
             await Sale(db, 1, T.AddDays(-40), 8, 800);      // before the range
             await Sale(db, 2, T.AddDays(-3), 5, 400);       // another customer
         }), "Customer Bill");
@@ -263,7 +263,7 @@ public class ReportTests
         {
             await Crates(db, 1, T.AddDays(-40), "Isu", 10, "");
             await Crates(db, 1, T.AddDays(-5), "Isu", 8, "");
-            await Crates(db, 1, T.AddDays(-2), "Rec", 3, "");
+            await Crates(db, 1, T.AddHours(9), "Rec", 3, "");   // today, the range's last day, at 9:00
         }), "Crate Ledger");
         screen.Pick("accountPicker", "Ram Lal");
         screen.Tap("Load Transactions");
@@ -309,6 +309,22 @@ public class ReportTests
             Assert.StartsWith("%PDF-", pdf);
             Assert.EndsWith("%%EOF", pdf.TrimEnd());
             Assert.Contains(Phone.Printed, p => p.StartsWith($"[launcher] open file {path} ("));
+        }
+
+        // a register that runs over a page: its summary comes after the grid's last row, all of it on the pages
+        for (var i = 0; i < 44; i++)
+            Sale(AppHost.Database, 2, T, 1, 100).GetAwaiter().GetResult();
+        Report(screen, "Sale Register");
+        screen.Tap("Load Sales");
+        screen.Tap("Print");
+        using var register = UglyToad.PdfPig.PdfDocument.Open(Path.Combine(AppHost.DataFolder, "files", "SaleRegister.pdf"));
+        var pages = register.GetPages().Select(p => (p.Height, Words: p.GetWords().ToList())).ToList();
+        Assert.Contains(pages, p => p.Words.Any(w => w.Text == "Desc."));
+        foreach (var (height, words) in pages)
+        {
+            Assert.All(words, w => Assert.InRange(w.BoundingBox.Bottom, 0, height));
+            var lastRow = words.Where(w => w.Text == "Tomato").Select(w => w.BoundingBox.Bottom).DefaultIfEmpty(height).Min();
+            Assert.All(words.Where(w => w.Text == "Desc."), d => Assert.True(d.BoundingBox.Top < lastRow));
         }
     }
 

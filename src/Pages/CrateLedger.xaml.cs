@@ -78,7 +78,7 @@ namespace solver.mandi.app.ui.Pages
                 openingBalanceLabel.Text = "Crates Opening Balance: " + openingText;
 
                 var periodTransactions = accountTransactions
-                    .Where(x => x.EntryDate >= fromDate && x.EntryDate <= toDate)
+                    .Where(x => x.EntryDate >= fromDate && x.EntryDate?.Date <= toDate)
                     .OrderBy(x => x.EntryDate)
                     .ToList();
 

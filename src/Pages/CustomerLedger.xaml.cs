@@ -143,7 +143,7 @@ public partial class CustomerLedger : ContentPage
 
             // Load Data in Range
             var rangeEntries = allLedger
-                .Where(x => x.AccountID == selectedAccount.AccountID && x.EntryDate >= fromDate && x.EntryDate <= toDate)
+                .Where(x => x.AccountID == selectedAccount.AccountID && x.EntryDate >= fromDate && x.EntryDate?.Date <= toDate)
                 .OrderBy(x => x.EntryDate)
                 .ToList();
 

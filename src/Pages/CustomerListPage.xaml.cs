@@ -15,6 +15,11 @@ public partial class CustomerListPage : ContentPage
     {
         InitializeComponent();
         BindingContext = this;
+    }
+
+    protected override void OnAppearing()
+    {
+        base.OnAppearing();
         LoadCustomers();
     }
 
@@ -25,6 +30,8 @@ public partial class CustomerListPage : ContentPage
         FilteredCustomers.Clear();
         foreach (var c in allCustomers)
             FilteredCustomers.Add(c);
+        if (!string.IsNullOrEmpty(CustomerSearchBar.Text))
+            CustomerSearchBar_TextChanged(CustomerSearchBar, new TextChangedEventArgs("", CustomerSearchBar.Text));
     }
 
     private void CustomerSearchBar_TextChanged(object sender, TextChangedEventArgs e)

@@ -70,6 +70,7 @@ public partial class DashboardPage : ContentPage
         _tickerRunning = true;
         ShowTickerSlide(_tickerIndex);
 
+        _tickerTimer?.Stop(); // a start that ended while this one waited made a timer: only one runs
         _tickerTimer = Dispatcher.CreateTimer();
         _tickerTimer.Interval = TimeSpan.FromSeconds(3);
         _tickerTimer.Tick += async (_, _) =>
@@ -162,7 +163,10 @@ public partial class DashboardPage : ContentPage
             outstandingAmountLabel.Text = $"₹{outstanding:N0}";
             cratesOutLabel.Text = $"{cratesOut:N0}";
         }
-        catch { }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Error", ex.Message, "OK");
+        }
     }
 
 

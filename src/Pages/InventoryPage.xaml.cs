@@ -87,7 +87,7 @@ public partial class InventoryPage : ContentPage
         var sales = await App.Database.GetAllAsync<SaleModel>();
 
         var result = sales
-            .Where(x => x.AccountID == _selectedAccount.AccountID && x.EntryDate >= fromDatePicker.Date && x.EntryDate <= toDatePicker.Date)
+            .Where(x => x.AccountID == _selectedAccount.AccountID && x.EntryDate >= fromDatePicker.Date && x.EntryDate.Date <= toDatePicker.Date)
             .ToList();
 
         _inventoryItems = new ObservableCollection<SaleModel>(result);

@@ -76,7 +76,7 @@ namespace solver.mandi.app.ui.Pages
             {
                 string lic = App.LicenseNo ?? "0000";
                 string url = $"https://users.example/mandiapp/redapp/ra11_{lic}/users.json";
-                var http = new HttpClient();
+                using var http = new HttpClient();
                 string json = await http.GetStringAsync(url);
 				List<UserModel> users = JsonConvert.DeserializeObject<List<UserModel>>(json);
 

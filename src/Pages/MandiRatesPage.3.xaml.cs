@@ -18,7 +18,7 @@ public partial class MandiRatesPage : ContentPage
         _cleanedUp = true;
         try
         {
-            await Shell.Current.GoToAsync("..");
+            shell.Navigation.RemovePage(this);
         }
         catch
         {

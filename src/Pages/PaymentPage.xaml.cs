@@ -129,7 +129,7 @@ namespace solver.mandi.app.ui.Pages
             sb.Append("--------------------------------\n");
             sb.Append("PAYMENT SLIP\n");
             sb.Append("--------------------------------\n");
-            sb.Append($"Date   : {DateTime.Now:dd-MM-yyyy}\n");
+            sb.Append($"Date   : {datePicker.Date:dd-MM-yyyy}\n");
             sb.Append("Paid to \n");
             sb.Append(System.Text.Encoding.ASCII.GetString(boldOn));
             sb.Append($"{customerName}\n");
@@ -199,6 +199,7 @@ namespace solver.mandi.app.ui.Pages
                 return false;
             }
 
+            var oldAccountId = _editingPayment?.AccountID;
             var payment = _editingPayment ?? new PaymentModel();
             payment.EntryDate = datePicker.Date;
             payment.AccountName = _selectedAccount.AccountName;
@@ -227,6 +228,8 @@ namespace solver.mandi.app.ui.Pages
             }
 
             await App.Database.UpdateLedgerClosingBalanceAsync(_selectedAccount.AccountID);
+            if (oldAccountId != null && oldAccountId != payment.AccountID)
+                await App.Database.UpdateLedgerClosingBalanceAsync(oldAccountId.Value);
             _editingPayment = payment;
             return true;
         }

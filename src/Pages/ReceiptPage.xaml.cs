@@ -87,6 +87,7 @@ public partial class ReceiptPage : ContentPage
             await DisplayAlert("Error", "Amount must be numeric.", "OK"); return false;
         }
 
+        var oldAccountId = _editingReceipt?.AccountID;
         var receipt = _editingReceipt ?? new ReceiptModel();
         receipt.EntryDate = datePicker.Date;
         receipt.AccountName = _selectedAccount.AccountName;
@@ -112,6 +113,8 @@ public partial class ReceiptPage : ContentPage
             await App.Database.SaveAsync(ledger);
         }
         await App.Database.UpdateLedgerClosingBalanceAsync(_selectedAccount.AccountID);
+        if (oldAccountId != null && oldAccountId != receipt.AccountID)
+            await App.Database.UpdateLedgerClosingBalanceAsync(oldAccountId.Value);
 
         return true;
     }
@@ -171,7 +174,7 @@ public partial class ReceiptPage : ContentPage
         myReceiptData.Append("--------------------------------\n");
         myReceiptData.Append("RECEIPT SLIP\n");
         myReceiptData.Append("--------------------------------\n");
-        myReceiptData.Append($"Date   : {DateTime.Now.ToString("dd-MM-yyyy")}\n");      
+        myReceiptData.Append($"Date   : {datePicker.Date:dd-MM-yyyy}\n");      
         myReceiptData.Append("Received with Thanks From\n");
         myReceiptData.Append(Encoding.ASCII.GetString(boldOn));
         myReceiptData.Append($"{customerName}\n");

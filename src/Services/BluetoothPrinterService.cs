@@ -35,6 +35,7 @@ namespace solver.mandi.app.ui.Services
             }
 
             // 2) BluetoothClient with no default or custom listener needed
+            _client?.Dispose();
             _client = new BluetoothClient();
             // This stops services from an earlier initialization being tried against a newly
             // chosen device.
@@ -88,11 +89,13 @@ namespace solver.mandi.app.ui.Services
         /// </summary>
         public async Task<bool> PrintReceiptAsync(string dataToPrint)
         {
-            if (_client == null || _printerAddress == null)
+            if (_printerAddress == null)
                 return false;
 
             try
             {
+                // A client disposed by an earlier print cannot connect again: each print takes a new one.
+                _client ??= new BluetoothClient();
                 bool connected = false;
                 // Each service is tried in turn with its own timeout. Serial Port comes first even
                 // when the device did not advertise it, followed by the discovered services, so
@@ -127,11 +130,13 @@ namespace solver.mandi.app.ui.Services
 
                 // The client is disposed after every attempt, whether it succeeded or failed.
                 _client?.Dispose();
+                _client = null;
                 return true;
             }
             catch (Exception)
             {
                 _client?.Dispose();
+                _client = null;
                 return false;
             }
         }

@@ -100,8 +100,9 @@ namespace solver.mandi.app.ui.Services
                     }
                 }
 
-                grid.Draw(page, new PointF(0, yOffset));
-                yOffset += grid.Rows.Count * 20 + 60;
+                var layout = grid.Draw(page, new PointF(0, yOffset));
+                page = layout.Page;
+                yOffset = layout.Bounds.Bottom + 40;
             }
 
 

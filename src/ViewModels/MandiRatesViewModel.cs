@@ -94,9 +94,9 @@ public partial class MandiRatesViewModel : ObservableObject
     private async Task LoadMoreAsync()
     {
         if (!HasMorePages || IsLoading) return;
-        // The page number advances before the request. A successful load then replaces it with the
-        // server's page.
-        _currentFilter.Page = ++_currentPage;
+        // The next page is asked for; only a successful load makes it the current page (the
+        // server's), so after a failed one the same page is asked for again.
+        _currentFilter.Page = _currentPage + 1;
         await LoadRatesAsync(reset: false);
     }
 
@@ -111,14 +111,16 @@ public partial class MandiRatesViewModel : ObservableObject
 
     private async Task LoadRatesAsync(bool reset)
     {
-        // A load requested while another is running returns at once and is not queued.
+        // A load requested while another is running returns at once; a filter set meanwhile is
+        // loaded when the running one ends.
         if (IsLoading) return;
         IsLoading = true;
         StatusMessage = string.Empty;
+        var filter = _currentFilter;
 
         try
         {
-            var response = await _api.GetMandiRatesAsync(_currentFilter);
+            var response = await _api.GetMandiRatesAsync(filter);
 
             if (response is null || !response.Success)
             {
@@ -146,6 +148,7 @@ public partial class MandiRatesViewModel : ObservableObject
         finally
         {
             IsLoading = false;
+            if (filter != _currentFilter) await LoadRatesAsync(reset: true);
         }
     }
 

@@ -116,26 +116,40 @@ public enum PendingIntentFlags
 {
     OneShot = 0x40000000,
     Immutable = 0x04000000,
+    UpdateCurrent = 0x08000000,
 }
 
 public class PendingIntent
 {
+    // The system's live pending intents by request code: as on Android, one asked for again with the same request
+    // code and component (extras aside) is the one already there, its extras replaced only under UpdateCurrent.
+    private static readonly List<(int RequestCode, PendingIntent Pending)> Live = new();
+
     private PendingIntent(Intent intent, PendingIntentFlags flags)
     {
         Intent = intent;
         Flags = flags;
     }
 
-    public Intent Intent { get; }
+    public Intent Intent { get; private set; }
     public PendingIntentFlags Flags { get; }
 
-    public static PendingIntent GetActivity(Context? context, int requestCode, Intent intent, PendingIntentFlags flags) =>
-        new(intent, flags);
+    public static PendingIntent GetActivity(Context? context, int requestCode, Intent intent, PendingIntentFlags flags)
+    {
+        var live = Live.Find(p => p.RequestCode == requestCode && p.Pending.Intent.ComponentType == intent.ComponentType).Pending;
+        if (live == null)
+            Live.Add((requestCode, live = new PendingIntent(intent, flags)));
+        else if (flags.HasFlag(PendingIntentFlags.UpdateCurrent))
+            live.Intent = intent;
+        return live;
+    }
 
     // Starts the activity with the intent: the app's activity is single-top and already running,
     // so it receives the intent through OnNewIntent.
     public void Send()
     {
+        if (Flags.HasFlag(PendingIntentFlags.OneShot))
+            Live.RemoveAll(p => p.Pending == this);
         if (Activity.Running is { } activity && (Intent.ComponentType == null || Intent.ComponentType.IsInstanceOfType(activity)))
             new Instrumentation().CallActivityOnNewIntent(activity, Intent);
     }

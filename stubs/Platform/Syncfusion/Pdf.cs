@@ -1,11 +1,13 @@
 // Stand-in for Syncfusion's PDF library (Syncfusion.Pdf, .Graphics, .Grid, Syncfusion.Drawing) with
 // the members PdfHelper calls: a document of A4 pages, strings drawn on a page's graphics, and grids
-// of header and data rows (cells wrap, rows go on to the next page), saved as a real PDF through PDFsharp.
+// of header and data rows (cells wrap, rows go on to the next page) whose drawing tells the page and
+// bounds where they ended, saved as a real PDF through PDFsharp.
 // Points are MAUI's PointF: PdfHelper names PointF with both Syncfusion.Drawing and MAUI's graphics in scope.
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using Handset;
 using MauiPointF = Microsoft.Maui.Graphics.PointF;
+using RectF = Microsoft.Maui.Graphics.RectF;
 using SharpDocument = PdfSharp.Pdf.PdfDocument;
 using SharpPage = PdfSharp.Pdf.PdfPage;
 
@@ -47,9 +49,6 @@ namespace Syncfusion.Pdf
         }
 
         internal SharpDocument Document { get; } = new();
-
-        // Where the last grid ended (page index, y): a grid drawn later starts below it, not over it.
-        internal (int Page, double Y) GridEnd { get; set; }
 
         public PdfPageCollection Pages { get; }
 
@@ -210,6 +209,19 @@ namespace Syncfusion.Pdf.Grid
         ListTable3Accent6,
     }
 
+    // Where a drawn grid ended: its last page and its bounds there.
+    public class PdfGridLayoutResult
+    {
+        internal PdfGridLayoutResult(Syncfusion.Pdf.PdfPage page, RectF bounds)
+        {
+            Page = page;
+            Bounds = bounds;
+        }
+
+        public Syncfusion.Pdf.PdfPage Page { get; }
+        public RectF Bounds { get; }
+    }
+
     public class PdfGridStyle
     {
         public PdfFont? Font { get; set; }
@@ -318,9 +330,9 @@ namespace Syncfusion.Pdf.Grid
 
         public void ApplyBuiltinStyle(PdfGridBuiltinStyle style) => _builtinStyle = style;
 
-        // Draws the header rows, then the data rows; a row that does not fit goes on to the next
-        // page of the document (added when missing) under the header rows again.
-        public void Draw(Syncfusion.Pdf.PdfPage page, MauiPointF location)
+        // Draws the header rows, then the data rows, from the location on; a row that does not fit goes
+        // on to the next page of the document (added when missing) under the header rows again.
+        public PdfGridLayoutResult Draw(Syncfusion.Pdf.PdfPage page, MauiPointF location)
         {
             var pages = page.Document.Pages;
             var pageIndex = pages.IndexOf(page);
@@ -330,18 +342,7 @@ namespace Syncfusion.Pdf.Grid
             var headerFont = _builtinStyle != null ? font.WithStyle(PdfFontStyle.Bold).ToX() : bodyFont;
             var columnWidth = (graphics.ClientWidth - location.X) / Math.Max(1, Columns.Count);
             var y = (double)location.Y;
-            while (y >= graphics.ClientHeight)
-            {
-                y -= graphics.ClientHeight;
-                graphics = NextPage(pages, ref pageIndex);
-            }
-            var end = page.Document.GridEnd;
-            if (end.Page > pageIndex || (end.Page == pageIndex && end.Y > y))
-            {
-                while (pageIndex < end.Page)
-                    graphics = NextPage(pages, ref pageIndex);
-                y = end.Y + Padding;
-            }
+            var top = y;
 
             foreach (var header in Headers)
                 DrawRow(header, true);
@@ -351,13 +352,13 @@ namespace Syncfusion.Pdf.Grid
                 if (y + height > graphics.ClientHeight && y > 0)
                 {
                     graphics = NextPage(pages, ref pageIndex);
-                    y = 0;
+                    y = top = 0;
                     foreach (var header in Headers)
                         DrawRow(header, true);
                 }
                 DrawRow(row, false);
             }
-            page.Document.GridEnd = (pageIndex, y);
+            return new PdfGridLayoutResult(pages[pageIndex], new RectF(location.X, (float)top, (float)(columnWidth * Columns.Count), (float)(y - top)));
 
             void DrawRow(PdfGridRow row, bool isHeader)
             {
