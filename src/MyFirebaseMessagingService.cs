@@ -54,7 +54,7 @@ public class MyFirebaseMessagingService : FirebaseMessagingService
             .SetAutoCancel(true)
             .SetContentIntent(pending);
 
-        var manager2 = (NotificationManager?)GetSystemService(NotificationService);
-        manager2?.Notify(1001, builder.Build());
+        var notificationManager = (NotificationManager?)GetSystemService(NotificationService);
+        notificationManager?.Notify(1001, builder.Build());
     }
 }

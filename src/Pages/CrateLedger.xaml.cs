@@ -99,7 +99,7 @@ namespace solver.mandi.app.ui.Pages
 
                 ledgerList.ItemsSource = _ledgerItems;
 
-                openingBalanceLabel1.Text = "Crates Opening Balance: " + openingText;
+                totalsOpeningLabel.Text = "Crates Opening Balance: " + openingText;
                 drTotalLabel.Text = $" + Total Issued. :  {drTotal}";
                 crTotalLabel.Text = $" - Total Received. :  {crTotal}";
 

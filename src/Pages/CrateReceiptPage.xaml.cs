@@ -182,8 +182,8 @@ public partial class CrateReceiptPage : ContentPage
 	string qty,
 	string narration)
 	{
-		byte[] NormalFont = { 0x1B, 0x45, 0x01 };  // EMPHASIZED ON
-		byte[] BigFont = { 0x1B, 0x45, 0x00 };  // EMPHASIZED OFF
+		byte[] emphasizedOn = { 0x1B, 0x45, 0x01 };  // EMPHASIZED ON
+		byte[] emphasizedOff = { 0x1B, 0x45, 0x00 };  // EMPHASIZED OFF
 
 		var sb = new StringBuilder();
 		sb.Append("--------------------------------\n");
@@ -198,9 +198,9 @@ public partial class CrateReceiptPage : ContentPage
 		sb.Append("Time   : " + dt.ToString("hh:mm:ss tt") + "\n");
 
 		// Customer name emphasized
-		sb.Append(Encoding.ASCII.GetString(NormalFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOn));
 		sb.Append($"{customerName}\n");
-		sb.Append(Encoding.ASCII.GetString(BigFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOff));
 
 		// Area and Mobile
 		sb.Append($"{area}  {mobile}\n");
@@ -208,14 +208,14 @@ public partial class CrateReceiptPage : ContentPage
 
 		// Marka and Quantity
 		sb.Append("Marka      :  ");
-		sb.Append(Encoding.ASCII.GetString(NormalFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOn));
 		sb.Append($"{marka}\n");
-		sb.Append(Encoding.ASCII.GetString(BigFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOff));
 
 		sb.Append("Receive Qty :  ");
-		sb.Append(Encoding.ASCII.GetString(NormalFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOn));
 		sb.Append($"{qty}\n");
-		sb.Append(Encoding.ASCII.GetString(BigFont));
+		sb.Append(Encoding.ASCII.GetString(emphasizedOff));
 
 		sb.Append("--------------------------------\n");
 		sb.Append($"{narration}\n");

@@ -5,17 +5,17 @@ using Microsoft.Maui.Graphics;
 
 namespace solver.mandi.app.ui.Pages {
     public partial class CustomerLedger : ContentPage {
-        private sealed partial class gf {
+        private sealed partial class LedgerRowTemplate {
             internal CustomerLedger root;
 
             internal object LoadDataTemplate() {
-                var rootData = new Frame();
-                rootData.Padding = new Thickness(0);
-                rootData.Margin = new Thickness(0, 4);
-                rootData.SetValue(Microsoft.Maui.Controls.Frame.BorderColorProperty, LookupResource("Gray100"));
-                rootData.CornerRadius = 8f;
-                rootData.HasShadow = false;
-                rootData.IsClippedToBounds = true;
+                var rowFrame = new Frame();
+                rowFrame.Padding = new Thickness(0);
+                rowFrame.Margin = new Thickness(0, 4);
+                rowFrame.SetValue(Microsoft.Maui.Controls.Frame.BorderColorProperty, LookupResource("Gray100"));
+                rowFrame.CornerRadius = 8f;
+                rowFrame.HasShadow = false;
+                rowFrame.IsClippedToBounds = true;
 
                 var rowGrid = new Grid();
                 rowGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
@@ -105,9 +105,9 @@ namespace solver.mandi.app.ui.Pages {
 
                 rowGrid.Children.Add(buttonStack);
 
-                rootData.Content = rowGrid;
+                rowFrame.Content = rowGrid;
 
-                return rootData;
+                return rowFrame;
             }
 
             private object LookupResource(string key) {

@@ -176,7 +176,7 @@ namespace solver.mandi.app.ui.Pages;
                 SelectionMode = SelectionMode.None,
                 HeightRequest = 480
             };
-            ledgerList.ItemTemplate = new DataTemplate(new gf { root = this }.LoadDataTemplate);
+            ledgerList.ItemTemplate = new DataTemplate(new LedgerRowTemplate { root = this }.LoadDataTemplate);
             transactionsStack.Children.Add(ledgerList);
 
             var separator = new BoxView

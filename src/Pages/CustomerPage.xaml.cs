@@ -65,8 +65,8 @@ public partial class CustomerPage : ContentPage
         Customer.AccountName = accountNameEntry.Text;
         Customer.Phone = mobileEntry.Text;
         Customer.area = areaEntry.Text;
-        double.TryParse(areasrnoEntry.Text, out double areasrnod);
-        Customer.areasrno = areasrnod;
+        double.TryParse(areasrnoEntry.Text, out double areaSerialNo);
+        Customer.areasrno = areaSerialNo;
         Customer.City = cityEntry.Text;
         Customer.AccountsGroupName = accountsGroupNameEntry.Text;
 
@@ -80,19 +80,19 @@ public partial class CustomerPage : ContentPage
             Customer.ledgerbalance = -balance; //Always Cr that means negative
         }
 
-        double.TryParse(crateBalanceEntry.Text, out double cbalance);
+        double.TryParse(crateBalanceEntry.Text, out double crateBalance);
         if (CrateBalPicker.SelectedItem?.ToString() == "Lene")
         {
-            Customer.cratebalance = cbalance; //Always +Ve that means we have to take
+            Customer.cratebalance = crateBalance; //Always +Ve that means we have to take
         }
         else
         {
-            Customer.cratebalance = -cbalance; //Always cratebalancebalance -ive that means we have to give
+            Customer.cratebalance = -crateBalance; //Always -Ve that means we have to give
         }
                 
 
-        int Insertid = await App.Database.SaveAsync(Customer);
-        if (Insertid > 0)
+        int savedRows = await App.Database.SaveAsync(Customer);
+        if (savedRows > 0)
         {
             await App.Database.QueryAsync<CustomerLedgerModel>("DELETE FROM CustomerLedger WHERE particulars='Op. Bal' and MainID = ?", Customer.Id);
             await App.Database.UpdateLedgerClosingBalanceAsync(Customer.AccountID);

@@ -416,7 +416,7 @@ public partial class DashboardPage : ContentPage
         await DisplayAlert("Restore", "Restore functionality coming soon!", "OK");
     }
     
-    private async void SendToPCClicked(object sender, EventArgs e)
+    private async void OnSendToPCClicked(object sender, EventArgs e)
     {
         var db = App.Database;
         var setting = (await db.GetAllAsync<SettingsModel>()).FirstOrDefault();

@@ -98,14 +98,14 @@ namespace solver.mandi.app.ui.Pages
 
             var settings = (await App.Database.GetAllAsync<SettingsModel>())
                 .FirstOrDefault();
-            var companyANameAndAddress = "";
+            var companyNameAndAddress = "";
             if (settings != null)
             {
-                companyANameAndAddress = $"{settings.CompanyName ?? ""}, {settings.City ?? ""} \n {settings.MobileNumber ?? ""} \n";
+                companyNameAndAddress = $"{settings.CompanyName ?? ""}, {settings.City ?? ""} \n {settings.MobileNumber ?? ""} \n";
             }
 
             var receiptData = GetPrintData(
-                companyANameAndAddress,
+                companyNameAndAddress,
                 selectedAccount.AccountName ?? string.Empty,
                 selectedAccount.Phone ?? string.Empty,
                 selectedAccount.City ?? string.Empty,
