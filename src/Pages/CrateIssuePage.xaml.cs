@@ -150,8 +150,8 @@ public partial class CrateIssuePage : ContentPage
     {
         const int BOLD_ON = 1;
         const int BOLD_OFF = 0;
-        byte[] BOLD_ON_CMD = { 0x1B, 0x45, (byte)BOLD_ON };
-        byte[] BOLD_OFF_CMD = { 0x1B, 0x45, (byte)BOLD_OFF };
+        byte[] BOLD_ON_CMD = { 0x1B, 0x45, BOLD_ON };
+        byte[] BOLD_OFF_CMD = { 0x1B, 0x45, BOLD_OFF };
 
         var sb = new System.Text.StringBuilder();
 
@@ -176,8 +176,7 @@ public partial class CrateIssuePage : ContentPage
         sb.Append($"{narration}\n");
         sb.Append("--------------------------------\n");
         sb.Append("\n\n");
-        var receiptData = sb.ToString();
-        return receiptData;
+        return sb.ToString();
     }
 
     private async Task PrintReceiptAsync(string myReceiptData)
@@ -199,9 +198,8 @@ public partial class CrateIssuePage : ContentPage
                 await DisplayAlert("Error", "Could not connect to a suitable Bluetooth printer. Please ensure a printer is paired.", "OK");
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
-            _ = ex;
             await DisplayAlert("Error", "Printing encountered an unexpected error.", "OK");
         }
     }

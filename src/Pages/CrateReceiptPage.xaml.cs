@@ -149,8 +149,7 @@ public partial class CrateReceiptPage : ContentPage
 			return;
 		}
 
-		var allsettings = await App.Database.GetAllAsync<SettingsModel>();
-		var settings = allsettings.FirstOrDefault();
+		var settings = (await App.Database.GetAllAsync<SettingsModel>()).FirstOrDefault();
 
 		string companyName = "";
 		if (settings != null)
@@ -317,9 +316,8 @@ public partial class CrateReceiptPage : ContentPage
 
 		await App.Database.SaveAsync<CrateReceiptModel>(_editingReceipt);
 
-		var balanceAccount = await App.Database.QueryAsync<AccountModel>(
-			"SELECT * FROM Account WHERE AccountID = ?", _selectedAccount.AccountID);
-		var balAccount = balanceAccount.FirstOrDefault();
+		var balAccount = (await App.Database.QueryAsync<AccountModel>(
+			"SELECT * FROM Account WHERE AccountID = ?", _selectedAccount.AccountID)).FirstOrDefault();
 		if (balAccount != null)
 		{
 			balAccount.cratebalance = (balAccount.cratebalance ?? 0) - crateqty;

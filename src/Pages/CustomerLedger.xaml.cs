@@ -125,8 +125,8 @@ public partial class CustomerLedger : ContentPage
             double openingDrTotal = 0, openingCrTotal = 0;
             foreach (var e in openingEntries)
             {
-                if (double.TryParse(e.dr?.ToString() ?? "", out var drVal)) openingDrTotal += drVal;
-                if (double.TryParse(e.cr?.ToString() ?? "", out var crVal)) openingCrTotal += crVal;
+                if (double.TryParse(e.dr, out var drVal)) openingDrTotal += drVal;
+                if (double.TryParse(e.cr, out var crVal)) openingCrTotal += crVal;
             }
 
             double accountOpeningBal = selectedAccount.ledgerbalance ?? 0;
@@ -151,8 +151,8 @@ public partial class CustomerLedger : ContentPage
             foreach (var item in rangeEntries)
             {
                 _ledgerItems.Add(item);
-                if (double.TryParse(item.dr?.ToString() ?? "", out var drVal)) drTotal += drVal;
-                if (double.TryParse(item.cr?.ToString() ?? "", out var crVal)) crTotal += crVal;
+                if (double.TryParse(item.dr, out var drVal)) drTotal += drVal;
+                if (double.TryParse(item.cr, out var crVal)) crTotal += crVal;
             }
 
             // Rebind after updating

@@ -12,12 +12,12 @@ public partial class CustomerPage : ContentPage
         InitializeComponent();
 
         Customer = customer;
-        accountNameEntry.Text = customer.AccountName?.ToString();
-        mobileEntry.Text = customer.Phone?.ToString();
-        areaEntry.Text = customer.area?.ToString();
+        accountNameEntry.Text = customer.AccountName;
+        mobileEntry.Text = customer.Phone;
+        areaEntry.Text = customer.area;
         areasrnoEntry.Text = customer.areasrno?.ToString();                
-        cityEntry.Text = customer.City?.ToString();       
-        accountsGroupNameEntry.Text = customer.AccountsGroupName ?.ToString();                
+        cityEntry.Text = customer.City;       
+        accountsGroupNameEntry.Text = customer.AccountsGroupName;                
         balanceEntry.Text = customer.ledgerbalance is double ledger ? Math.Abs(ledger).ToString() : null;
         drCrPicker.SelectedIndex = (customer.ledgerbalance >= 0 ? 0 : 1);
         crateBalanceEntry.Text = customer.cratebalance is double crates ? Math.Abs(crates).ToString() : null;
