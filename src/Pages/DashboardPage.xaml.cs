@@ -443,7 +443,7 @@ public partial class DashboardPage : ContentPage
 
             if (saleJson != "[]")
             {
-                // 🔹 Save and upload sales JSON (renamed to sales_*.json)
+                // 🔹 Save and upload sales JSON
                 await SaveAndUploadJsonAsync(saleJson, $"sales_{timestamp}_{random}.json");
             }
             if (receiptJson != "[]")
@@ -462,7 +462,7 @@ public partial class DashboardPage : ContentPage
                 await SaveAndUploadJsonAsync(cratereceiptJson, $"cratereceipts_{timestamp}_{random}.json");
             }
 
-            // ✅ Clear local sales
+            // Clear local sales
             // Sales
             await db.DeleteAllAsync("Sale");
 
@@ -496,7 +496,7 @@ public partial class DashboardPage : ContentPage
         var tempFilePath = Path.Combine(tempFolder, fileName);
         File.WriteAllText(tempFilePath, json);
 
-        // ✅ Upload directly from cache
+        // Upload directly from cache
         var licenseno = (await App.Database.GetAllAsync<SettingsModel>())?.FirstOrDefault()?.LicNo ?? "default";
         // Upload using multipart/form-data
         var uploadUrl = $"https://mandi-portal.example/mandiapp/redapp/ra11_{licenseno}/pdfreplace.php";

@@ -224,7 +224,7 @@ namespace solver.mandi.app.ui.Pages
         }
     }
 
-    // ✅ Custom Editor (removes border + default black text)
+    // Custom Editor (removes border + default black text)
     public class CustomEditor : Editor
     {
         public CustomEditor() : base()

@@ -97,6 +97,4 @@ namespace solver.mandi.app.ui.Services
             }
         }
     }
-    class GeneratePdfFromList {
-        }
 }
