@@ -1,7 +1,7 @@
 // Stand-in for the phone's main (UI) thread: one thread running a queue of work, as Android's main
-// looper does. It is the SynchronizationContext of that thread (awaits come back to it), MAUI's
-// dispatcher for every thread (with timers) and Essentials' MainThread. WaitIdle tells a caller
-// when the app has finished what a command started.
+// looper does. Each app start gets its own SynchronizationContext on that thread (awaits come back
+// to it); the looper is MAUI's dispatcher for every thread (with timers) and Essentials' MainThread.
+// WaitIdle tells a caller when the app has finished what a command started.
 using System.Diagnostics;
 using System.Runtime.ExceptionServices;
 using Microsoft.Maui.Dispatching;
@@ -16,12 +16,13 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
     private readonly Stopwatch _clock = Stopwatch.StartNew();
     private long _lastWork;
     private bool _working;
-    private int _asyncVoids;
+    private volatile AppContext _app;
     private int _delayed;
     private int _requests;
 
     public Looper()
     {
+        _app = new AppContext(this);
         _thread = new Thread(Loop) { IsBackground = true, Name = "main" };
         _thread.Start();
         // Counts the app's HTTP requests in flight, from the activities HttpClient starts and stops; a stop
@@ -83,13 +84,9 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
 
     public override SynchronizationContext CreateCopy() => this;
 
-    // An async void method (an event handler) started or finished on this thread.
-    public override void OperationStarted() => Interlocked.Increment(ref _asyncVoids);
-
-    public override void OperationCompleted() => Interlocked.Decrement(ref _asyncVoids);
-
-    // A new app start forgets the handlers a closed app left waiting (on an alert or popup nobody answered).
-    public void Forget() => Volatile.Write(ref _asyncVoids, 0);
+    // A new app start forgets the handlers a closed app left running (waiting on an alert or popup
+    // nobody answered, or finishing later): they count on the old app's context, not on the new one.
+    public void Forget() => _app = new AppContext(this);
 
     internal void PostTick(Action tick) => Enqueue(_ => tick(), null, true);
 
@@ -132,7 +129,8 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
                 idle = _queue.Count == 0 && !_working && _delayed == 0 && Volatile.Read(ref _requests) == 0
                     && ThreadPool.PendingWorkItemCount == 0
                     && _clock.ElapsedMilliseconds - Interlocked.Read(ref _lastWork) >= quietMs;
-            if (idle && (Volatile.Read(ref _asyncVoids) <= 0 || Volatile.Read(ref _asyncVoids) <= Invoke(WaitingForUser)))
+            var asyncVoids = Volatile.Read(ref _app.AsyncVoids);
+            if (idle && (asyncVoids <= 0 || asyncVoids <= Invoke(WaitingForUser)))
                 return true;
             Thread.Sleep(10);
         }
@@ -150,7 +148,6 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
 
     private void Loop()
     {
-        SetSynchronizationContext(this);
         while (true)
         {
             (SendOrPostCallback Callback, object? State, bool Tick) work;
@@ -163,6 +160,7 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
             }
             try
             {
+                SetSynchronizationContext(_app);
                 work.Callback(work.State);
                 AfterWork?.Invoke();
             }
@@ -179,6 +177,26 @@ public sealed class Looper : SynchronizationContext, IDispatcher, IDispatcherPro
                     _working = false;
             }
         }
+    }
+
+    // The main thread's SynchronizationContext for one app start: it posts to the looper and counts
+    // that app's async void methods (event handlers) while they run.
+    private sealed class AppContext : SynchronizationContext
+    {
+        private readonly Looper _looper;
+        public int AsyncVoids;
+
+        public AppContext(Looper looper) => _looper = looper;
+
+        public override void Post(SendOrPostCallback d, object? state) => _looper.Post(d, state);
+
+        public override void Send(SendOrPostCallback d, object? state) => _looper.Send(d, state);
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        public override void OperationStarted() => Interlocked.Increment(ref AsyncVoids);
+
+        public override void OperationCompleted() => Interlocked.Decrement(ref AsyncVoids);
     }
 
     private sealed class LooperTimer : IDispatcherTimer
