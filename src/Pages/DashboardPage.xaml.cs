@@ -271,7 +271,7 @@ public partial class DashboardPage : ContentPage
     {
         await Navigation.PushAsync(new InventoryPage());
     }
-    private async void OnRegisterNowClicked(object sender, EventArgs e)
+    private async void OnPullFromPCClicked(object sender, EventArgs e)
     {
         if (App.isStandAlone == true)
         {
